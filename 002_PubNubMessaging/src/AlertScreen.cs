@@ -1,5 +1,4 @@
 using UnityEngine;
-using UxInitializationRuntime.Attributes;
 
 [UseUxInspector]
 public class AlertScreen : LS_UIScreen {

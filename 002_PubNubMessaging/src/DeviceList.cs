@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 using System.Collections.Generic;
 
@@ -330,7 +331,7 @@ public class DeviceList : LS_UIScreen
         Debug.Log("Making request");
         List<Tuple<string, string>> formfields = new List<Tuple<string, string>>();
 
-        MiteNiaManager.Instance.MakeHTTPRequest(MiteNiaManager.HTTPRequestType.Post, MiteNiaManager.MiteNiaAssassinServer + "/users/reset_session", formfields, this.DeletePlayerInformationCallback, null);
+        MiteNiaManager.Instance.MakeHTTPRequest(MiteNiaManager.HTTPRequestType.Post, MiteNiaManager.MiteNiaAssassinServer + "/users/reset_session", formfields, this.DeletePlayerInformationCallback, null, null);
 
 #if UNITY_ANDROID && !UNITY_EDITOR
         AndroidJavaClass activityClass = new AndroidJavaClass("com.mitenia.assassin.MiteniaUnityActivity");

@@ -2,7 +2,6 @@ using UnityEngine;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using UxInitializationRuntime;
 
 /// <summary>
 /// Shows a Static Maps image on an NGUI texture and pans its UV window so the player's current

@@ -1,6 +1,5 @@
 using UnityEngine;
 using Holoville.HOTween;
-using UxInitializationRuntime.Attributes;
 
 [UseUxInspector]
 public class JoinGameScreen : LS_UIScreen {
@@ -29,7 +28,7 @@ public class JoinGameScreen : LS_UIScreen {
 	public void SignInDelegate( int StatusCode, WWW www, MiteNiaManager.MiteNiaResult result, object UserData )
 	{
 		//if player has signed in, get game info
-		if( result == MiteNiaManager.MiteNiaResult.NoError )
+		if( result == MiteNiaManager.MiteNiaResult.Success )
 		{
 			UxSingletonBehaviour<AssassinGameManager>.Instance.GetGameInfo(GameInviteCode.value, 
 																				GameInfoResult,null);
@@ -51,7 +50,7 @@ public class JoinGameScreen : LS_UIScreen {
 	public void GameInfoResult( int StatusCode, WWW www, MiteNiaManager.MiteNiaResult result, object UserData )
 	{
 		//if valid game invite code, join the game
-		if( result == MiteNiaManager.MiteNiaResult.NoError )
+		if( result == MiteNiaManager.MiteNiaResult.Success )
 		{
 			UxSingletonBehaviour<AssassinGameManager>.Instance.JoinGame(GameInviteCode.value,
 							JoinGameResult,null);
@@ -82,7 +81,7 @@ public class JoinGameScreen : LS_UIScreen {
 	public void JoinGameResult( int StatusCode, WWW www, MiteNiaManager.MiteNiaResult result, object UserData )
 	{
 		//if the game was joined, show the queue or the game info
-		if( result == MiteNiaManager.MiteNiaResult.NoError )
+		if( result == MiteNiaManager.MiteNiaResult.Success )
 		{
 			// Temp is used without a null check, so the joined game must already be findable by
 			// its invite code.

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using System.Collections;
-using Pathfinding.Serialization.JsonFx;
 using System.Collections.Generic;
 
 [UseUxInspector]
@@ -390,6 +389,7 @@ public class LS_UIManager : UxSingletonBehaviour<LS_UIManager>
         if (viewStack.Count > 1)
         {
             LS_UIScreen PoppedScreen = (LS_UIScreen)viewStack[viewStack.Count - 1];
+            popCallback = callback;
             PoppedScreen.TweenOn();
             return true;
         }

@@ -1,5 +1,4 @@
 using UnityEngine;
-using UxInitializationRuntime.Attributes;
 
 [UseUxInspector]
 [InitializationDependency( typeof( MiteNiaManager ) )]

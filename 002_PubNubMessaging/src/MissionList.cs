@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections;
-using UxInitializationRuntime.Attributes;
 
 [UseUxInspector]
 [InitializationDependency( typeof( MiteNiaManager ) )]

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
-using JsonFx.Json;
 using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
