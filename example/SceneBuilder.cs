@@ -94,6 +94,7 @@ public static class SceneBuilder
         GameObject screen = new GameObject(name);
         screen.transform.parent = Prefabs.transform;
         screen.AddComponent<UIWidget>();
+        if (type != typeof(AlertScreen)) screen.AddComponent<ScreenTween>();
         if (type == typeof(MainMenuScreen)) Add(screen, typeof(MainMenuTween));
         if (type == typeof(TargetDossierScreen))
         {

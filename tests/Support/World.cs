@@ -72,6 +72,17 @@ public static class World
         }
     }
 
+    /// <summary>Runs frames for a while of real time, so that requests in flight land.</summary>
+    public static void Settle(float seconds = 1f)
+    {
+        DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+        while (DateTime.UtcNow < end)
+        {
+            PlayerLoop.RunFrame(1f / 30f);
+            Thread.Sleep(5);
+        }
+    }
+
     public static string Show()
     {
         return Root == null ? string.Empty : Program.Show(Root.gameObject, 0);
@@ -120,11 +131,11 @@ public class OtherPlayer
         foreach (string header in response.Headers.GetValues("Set-Cookie")) cookie = header.Split(';')[0];
     }
 
-    public string Call(HttpMethod method, string path)
+    public string Call(HttpMethod method, string path, string form = "")
     {
         HttpRequestMessage request = new HttpRequestMessage(method, World.Server.BaseUrl + "/2" + path);
         request.Headers.Add("Cookie", cookie);
-        if (method == HttpMethod.Post) request.Content = new FormUrlEncodedContent(new Dictionary<string, string>());
+        if (method == HttpMethod.Post) request.Content = new StringContent(form, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded");
         HttpResponseMessage response = client.SendAsync(request).Result;
         return (int)response.StatusCode + " " + response.Content.ReadAsStringAsync().Result;
     }

@@ -1,0 +1,244 @@
+using System;
+using System.Linq;
+using System.Net.Http;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Creating, joining and playing a game against the server stand-in, from the title screen on.</summary>
+public class GameFlowTests
+{
+    private static void ToMainMenu()
+    {
+        World.Command("send Title StartPressed");
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+    }
+
+    private static string CreateGame()
+    {
+        ToMainMenu();
+        World.Command("send MainMenu StartGamePressed");
+        World.Until(() => World.Screen<CreateGameScreen>() != null, "the create screen");
+        World.Frames(2);
+        World.Command("send CreateGame CreateGamePressed");
+        World.Until(() => World.Screen<GameQueueScreen>() != null && World.Show().Contains("PlayerName: \""), "the game queue");
+        return World.Screen<GameQueueScreen>().GameIdNumber.text;
+    }
+
+    private static string JoinByCode(string code)
+    {
+        ToMainMenu();
+        World.Command("send MainMenu JoinGamePressed");
+        World.Until(() => World.Screen<JoinGameScreen>() != null, "the join screen");
+        World.Frames(2);
+        World.Command("set GameInviteCode " + code);
+        World.Command("send JoinGame JoinGamePressed");
+        World.Until(() => !(World.Screen<LS_UIScreen>() is JoinGameScreen) || World.Screen<JoinGameScreen>().GameStatus.text != "Joining game...", "the join result");
+        return World.Show();
+    }
+
+    private static string NewGameOf(OtherPlayer creator, int type)
+    {
+        string created = creator.Call(HttpMethod.Post, "/games", "name=Ring&game_type=" + type);
+        return (string)JObject.Parse(created.Substring(4))["game_code"];
+    }
+
+    [Fact]
+    public void CreatingAGameSignsInAndShowsItsQueue()
+    {
+        World.NewScene("alice");
+        string code = CreateGame();
+        string screen = World.Show();
+        Assert.Contains("GameIdNumber: \"" + code + "\"", screen);
+        Assert.Contains("PlayerName: \"alice\"", screen);
+        Assert.Contains("PlayerInfo: \"WAITING FOR GAME START\"", screen);
+        Assert.DoesNotContain("StartButton", screen);
+        Assert.Equal(new[] { "Title", "MainMenu", "CreateGame", "GameQueue" }, AssassinGameManager.Instance.ga.LoggedScreens);
+        Assert.False(string.IsNullOrEmpty(PlayerPrefs.GetString("MiteNiaSession")));
+
+        GameQueueScreen queue = World.Screen<GameQueueScreen>();
+        World.Until(() => queue.QRCode.material != null, "the QR code image");
+        Assert.Equal(256, queue.QRCode.material.mainTexture.width);
+    }
+
+    [Fact]
+    public void AKillOrBeKilledGameStartsWhenTheSecondPlayerJoinsAndShowsItsEnd()
+    {
+        World.NewScene("carol", "Title", "52.3702,4.8952");
+        string code = CreateGame();
+        OtherPlayer dave = new OtherPlayer("dave", "52.3712", "4.8952");
+        Assert.StartsWith("200", dave.Call(HttpMethod.Post, "/games/" + code + "/join"));
+
+        World.Until(() => World.Screen<GameInfoScreen>() != null, "the game info screen");
+        GameInfoScreen info = World.Screen<GameInfoScreen>();
+        World.Until(() => World.Show().Contains("PlayerName: \"dave\"") && AssassinGameManager.Missions.Count == 1, "the second player and the mission");
+        Assert.Contains("ACTIVE - 0 points", World.Show());
+        Assert.Equal("OPERATION STARTS IN", info.CountdownLabel.text);
+        World.Settle();
+
+        World.Command("send GameInfo MissionButtonPressed");
+        World.Until(() => World.Show().Contains("Your target is within 111 meters"), "the target's distance on the dossier");
+        TargetDossierScreen dossier = World.Screen<TargetDossierScreen>();
+        Assert.Contains("TargetName: \"dave\"", World.Show());
+        UISprite ring = (UISprite)typeof(TargetDossierScreen).GetField("TargetDistance", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(dossier);
+        Assert.True(ring.gameObject.activeSelf);
+        Assert.InRange(ring.width, 70, 80);
+        World.Command("send TargetDossier BackButtonPressed");
+        World.Until(() => World.Screen<GameInfoScreen>() != null, "the game info screen again");
+        World.Settle();
+
+        Assert.StartsWith("200", dave.Call(HttpMethod.Delete, "/games/" + code));
+        World.Until(() => World.Screen<GameInfoScreen>() != null && info.CountdownLabel.text == "GAME ENDED", "the end of the game");
+        Assert.StartsWith("TOP AGENT:", info.GameInfo.text);
+        World.Until(() => World.Screen<AlertScreen>() != null, "the winner alert");
+        Assert.Equal("The operation was a draw", World.Screen<AlertScreen>().AlertText.text);
+    }
+
+    [Fact]
+    public void JoiningByCodeOrScanShowsTheQueueAndAnUnknownCodeAnError()
+    {
+        OtherPlayer erin = new OtherPlayer("erin");
+        string code = NewGameOf(erin, 581);
+        World.NewScene("frank");
+        Assert.Contains("JoinGame(Clone)", JoinByCode("NOSUCH"));
+        Assert.Equal("Error connecting to server...", World.Screen<JoinGameScreen>().GameStatus.text);
+
+        World.Command("set GameInviteCode " + code);
+        World.Command("send JoinGame JoinGamePressed");
+        World.Until(() => World.Screen<GameQueueScreen>() != null, "the game queue");
+        World.Until(() => World.Show().Contains("PlayerName: \"frank\""), "the player list");
+        Assert.DoesNotContain("StartButton", World.Show());
+
+        string other = NewGameOf(erin, 581);
+        World.NewScene("grace");
+        Environment.SetEnvironmentVariable("MITENIA_QR", "http://mitenia.com/AssassinGameCode/" + other);
+        ToMainMenu();
+        World.Command("send MainMenu JoinGamePressed");
+        World.Until(() => World.Screen<JoinGameScreen>() != null, "the join screen");
+        World.Frames(1);
+        World.Command("send JoinGame ScanCodePressed");
+        World.Until(() => World.Screen<GameQueueScreen>() != null && World.Show().Contains("PlayerName: \""), "the game queue after a scan");
+        Assert.Contains("GameIdNumber: \"" + other + "\"", World.Show());
+    }
+
+    [Fact]
+    public void TheCreatorStartsARingGameAndPlaysItFromTheListsAndTheDossier()
+    {
+        World.NewScene("heidi");
+        OtherPlayer ivan = new OtherPlayer("ivan");
+        string ring = NewGameOf(ivan, 581);
+        Assert.StartsWith("200", ivan.Call(HttpMethod.Post, "/games/" + ring + "/join"));
+        JoinByCode(ring);
+        World.Until(() => World.Screen<GameQueueScreen>() != null && World.Show().Contains("ivan"), "the ring game's queue");
+
+        Assert.StartsWith("200", ivan.Call(HttpMethod.Post, "/games/" + ring + "/start"));
+        World.Until(() => World.Screen<GameInfoScreen>() != null, "the game info screen");
+        World.Until(() => AssassinGameManager.Missions.Count == 2, "the ring's two missions");
+        World.Settle();
+
+        LS_UIManager.Instance.PopScreen();
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        World.Frames(2);
+        World.Command("send MainMenu GamesPressed");
+        World.Until(() => World.Show().Contains("551 - 2 players left"), "the games list");
+        World.Command("send GamesList BackButtonPressed");
+        World.Frames(2);
+        World.Command("send MainMenu MissionsPressed");
+        World.Until(() => World.Show().Contains("MissionEntry(Clone)"), "the missions list");
+        Assert.Contains("Label: \"ivan\"", World.Show());
+
+        World.Command("send MissionEntry ViewMission");
+        World.Until(() => World.Screen<TargetDossierScreen>() != null, "the dossier");
+        World.Until(() => World.Show().Contains("TargetName: \"ivan\""), "the target");
+
+        Assert.StartsWith("200", ivan.Call(HttpMethod.Delete, "/games/" + ring));
+        World.Until(() => World.Screen<TargetDossierScreen>() == null, "the dossier to close once the game ends");
+        World.Until(() => AssassinGameManager.Instance.FindGameBeingPlayed(ring).GameStatus == 553, "the ended game");
+        World.Command("send MissionsList BackButtonPressed");
+        World.Frames(2);
+        World.Command("send MainMenu GamesPressed");
+        World.Until(() => World.Show().Contains("Ended - ivan was the winner"), "the ended game in the list");
+    }
+
+    [Fact]
+    public void OnlyOneGameAtATimeUnlessThePlayerQuitsTheOld()
+    {
+        World.NewScene("judy");
+        string first = CreateGame();
+        LS_UIManager.Instance.PopScreen();
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        World.Frames(2);
+        World.Command("send MainMenu StartGamePressed");
+        World.Until(() => World.Screen<CreateGameScreen>() != null, "the create screen");
+        World.Frames(2);
+        World.Command("send CreateGame CreateGamePressed");
+        World.Frames(2);
+        Assert.Equal("Only 1 game at a time is allowed. Quit previous game?", World.Screen<AlertScreen>().AlertText.text);
+        Assert.Contains("YesButton", World.Show());
+        Assert.DoesNotContain("DismissButton", World.Show());
+
+        World.Command("send PopupAlert YesButtonPressed");
+        World.Until(() => World.Screen<GameQueueScreen>() != null && World.Screen<GameQueueScreen>().GameIdNumber.text.Length == 6, "the new game's queue");
+        Assert.NotEqual(first, World.Screen<GameQueueScreen>().GameIdNumber.text);
+        Assert.Single(AssassinGameManager.GamesBeingPlayed);
+    }
+
+    [Fact]
+    public void ARejectedSessionIsClearedAndAStoredOneIsRestored()
+    {
+        World.NewScene("kate");
+        string code = CreateGame();
+        string session = PlayerPrefs.GetString("MiteNiaSession");
+
+        World.NewScene("kate");
+        PlayerPrefs.SetString("MiteNiaSession", session);
+        PlayerLoop.Clear();
+        World.Root = SceneBuilder.Build("Title");
+        World.Until(() => AssassinGameManager.PlayerProfile.Alias == "kate", "the stored session's profile");
+
+        MiteNiaManager.MiteNiaResult result = MiteNiaManager.MiteNiaResult.Success;
+        MiteNiaManager.SessionCookie = "forged";
+        PlayerPrefs.SetString("MiteNiaSession", "forged");
+        AssassinGameManager.Instance.GetGameInfo(code, (status, www, r, data) => result = r);
+        World.Until(() => result != MiteNiaManager.MiteNiaResult.Success, "the rejected request");
+        Assert.Equal(MiteNiaManager.MiteNiaResult.InvalidToken, result);
+        Assert.Null(MiteNiaManager.SessionCookie);
+        Assert.Equal(string.Empty, PlayerPrefs.GetString("MiteNiaSession"));
+    }
+
+    [Fact]
+    public void DeletingPlayerInformationResetsTheSession()
+    {
+        World.NewScene("leo");
+        CreateGame();
+        LS_UIManager.Instance.PopScreen();
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        World.Frames(2);
+        World.Command("send MainMenu SettingsPressed");
+        World.Until(() => World.Screen<DeviceList>() != null, "the settings screen");
+        World.Frames(2);
+        string session = MiteNiaManager.SessionCookie;
+        World.Command("send DeviceList DeletePlayerInformation");
+        World.Until(() => MiteNiaManager.SessionCookie == null, "the session to be cleared");
+        Assert.Equal(0, AssassinGameManager.PlayerProfile.UserID);
+
+        MiteNiaManager.MiteNiaResult result = MiteNiaManager.MiteNiaResult.Success;
+        MiteNiaManager.SessionCookie = session;
+        AssassinGameManager.Instance.GetPlayerProfile((status, www, r, data) => result = r, null);
+        World.Until(() => result != MiteNiaManager.MiteNiaResult.Success, "the old session to be refused");
+    }
+
+    [Fact]
+    public void TimesAndRepliesAreReadAsTheScreensNeedThem()
+    {
+        int inAnHour = (int)(DateTime.UtcNow.AddHours(26).AddSeconds(5) - new DateTime(1970, 1, 1)).TotalSeconds;
+        Assert.StartsWith("26:00:0", TimeHelper.ConvertTimeSpanToString(TimeHelper.SecondsFromNow(inAnHour)));
+        Assert.Equal("00:00:00", TimeHelper.ConvertTimeSpanToString(TimeHelper.SecondsFromNow(inAnHour - 200000)));
+
+        MiteNiaGameInfoResponse game = new MiteNiaGameInfoResponse();
+        Assert.True(UxMiniJSONDecorator.DecorateObjectFromJSON("{\"name\":\"Op\",\"players\":[{\"id\":4,\"alias\":\"a\"}]}", game));
+        Assert.Equal("a", game.players.Single().alias);
+        Assert.False(UxMiniJSONDecorator.DecorateObjectFromJSON("<html>", game));
+        Assert.False(UxMiniJSONDecorator.DecorateObjectFromJSON(string.Empty, game));
+    }
+}
