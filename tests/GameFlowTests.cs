@@ -88,7 +88,7 @@ public class GameFlowTests
         World.Settle();
 
         Assert.StartsWith("200", dave.Call(HttpMethod.Delete, "/games/" + code));
-        World.Until(() => World.Screen<GameInfoScreen>() != null && info.CountdownLabel.text == "GAME ENDED", "the end of the game");
+        World.Until(() => info.CountdownLabel.text == "GAME ENDED", "the end of the game");
         Assert.StartsWith("TOP AGENT:", info.GameInfo.text);
         World.Until(() => World.Screen<AlertScreen>() != null, "the winner alert");
         Assert.Equal("The operation was a draw", World.Screen<AlertScreen>().AlertText.text);
