@@ -101,6 +101,7 @@ public static class SceneBuilder
             GoogleMap map = (GoogleMap)Add(screen, typeof(GoogleMap));
             map.destinationTex.width = map.size;
             map.destinationTex.height = map.size;
+            map.DisplayedSize = 0.5f;
         }
         Add(screen, type);
         if (type == typeof(CreateGameScreen))

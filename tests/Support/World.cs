@@ -18,6 +18,9 @@ public static class World
     public static readonly MiteniaServer Server = StartServer();
     public static UIRoot Root;
 
+    [System.Runtime.InteropServices.DllImport("libc")]
+    private static extern int setenv(string name, string value, int overwrite);
+
     private static MiteniaServer StartServer()
     {
         MiteniaServer server = new MiteniaServer();
@@ -27,6 +30,8 @@ public static class World
         // The map host that GoogleMap names reaches the server stand-in through the proxy.
         Environment.SetEnvironmentVariable("http_proxy", server.BaseUrl);
         Environment.SetEnvironmentVariable("no_proxy", "127.0.0.1,localhost");
+        // The native radio reads the process environment, which SetEnvironmentVariable leaves alone.
+        setenv("UXBLUETOOTH_DEVICES", "AA:01=Lyter 7=1=0;AA:02=LyteStrip 3=0=0;AA:03=Proximity 1=0=1;AA:04=Unit 9=0=0", 1);
         Resources.Register(UxInitializationManager.TypeListFilename, UxInitializationManager.CreateManager(true).InitializationPriorityList);
         return server;
     }
