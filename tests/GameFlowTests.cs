@@ -226,6 +226,7 @@ public class GameFlowTests
         MiteNiaManager.SessionCookie = session;
         AssassinGameManager.Instance.GetPlayerProfile((status, www, r, data) => result = r, null);
         World.Until(() => result != MiteNiaManager.MiteNiaResult.Success, "the old session to be refused");
+        World.Command("send DeviceList BackButtonPressed");
     }
 
     [Fact]
