@@ -1,0 +1,220 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net.Http;
+using Holoville.HOTween;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+/// <summary>Screens, tweens and the map, on the engine stand-in as the scene runs them.</summary>
+public class ScreenTests
+{
+    private static T Field<T>(object target, string name)
+    {
+        return (T)target.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance).GetValue(target);
+    }
+
+    [Fact]
+    public void AScreenIsAWiredCloneOfItsPrefabAndIsGoneOncePopped()
+    {
+        World.NewScene("paul");
+        World.Command("send Title StartPressed");
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        World.Command("send MainMenu StartGamePressed");
+        CreateGameScreen create = World.Screen<CreateGameScreen>();
+        Assert.Same(create.transform, create.GameStatus.transform.parent);
+        Assert.Equal("CreateGame(Clone)", create.name);
+        Assert.False(create.HasBeenInitialized);
+        World.Frames(2);
+        Assert.True(create.HasBeenInitialized);
+        Assert.Matches("^(Silent|Crimson|Midnight|Iron|Velvet) (Falcon|Harbor|Lotus|Meridian|Cipher)$", create.GameName.value);
+        Assert.Equal(0f, create.CreateButton.GetComponent<UIWidget>().alpha);
+
+        World.Frames(1, 1f);
+        Assert.Equal(1f, create.CreateButton.GetComponent<UIWidget>().alpha);
+        Assert.Equal(Vector3.one, create.BottomPanel.transform.localScale);
+        Assert.False(World.Screen<LS_UIScreen>() is MainMenuScreen);
+        Assert.False(World.Show().Contains("MainMenu(Clone)"));
+
+        World.Command("send CreateGame BackButtonPressed");
+        World.Frames(1);
+        Assert.True(create == null);
+        Assert.Same(World.Screen<MainMenuScreen>(), LS_UIManager.Instance.PeekScreen());
+        Assert.Equal("MainMenu", AssassinGameManager.Instance.ga.LoggedScreens[AssassinGameManager.Instance.ga.LoggedScreens.Count - 1]);
+    }
+
+    [Fact]
+    public void TheMenuAndBackgroundAnimate()
+    {
+        World.NewScene("quinn");
+        BackgroundAnimationController background = BackgroundAnimationController.CurrentInstance;
+        World.Command("send Title StartPressed");
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        MainMenuScreen menu = World.Screen<MainMenuScreen>();
+        TechButton button = menu.GetComponent<MainMenuTween>().TechButtons[2];
+        World.Frames(2);
+        Assert.Equal(0f, button.TextObject.GetComponent<UILabel>().alpha);
+        World.Frames(1, 1f);
+        Assert.Equal(1f, button.TextObject.GetComponent<UILabel>().alpha);
+        Assert.Matches("^//\\d+f$", button.FakeIDTextObject.GetComponent<UILabel>().text);
+
+        World.Command("send MainMenu SettingsPressed");
+        World.Frames(1, 1f);
+        Assert.Equal(0.1f, menu.GetComponent<UIWidget>().alpha, 3);
+
+        // The header bars go out and back for ever, 36 seconds each way.
+        World.Frames(1, 36f);
+        World.Frames(1, 0f);
+        Assert.Equal(new Vector3(-1000, 0, 0), background.HeaderBarsLeft.transform.localPosition);
+        World.Frames(1, 36f);
+        World.Frames(1, 0f);
+        Assert.Equal(Vector3.zero, background.HeaderBarsLeft.transform.localPosition);
+        World.Frames(1, 36f);
+        World.Frames(1, 0f);
+        Assert.Equal(new Vector3(-1000, 0, 0), background.HeaderBarsLeft.transform.localPosition);
+        World.Command("send DeviceList BackButtonPressed");
+    }
+
+    [Fact]
+    public void ShieldReticleAndExecuteButtonTweenOnAndOff()
+    {
+        World.NewScene("rosa");
+        GameObject shieldObject = new GameObject("Shield");
+        ShieldDisplay shield = shieldObject.AddComponent<ShieldDisplay>();
+        shield.ShieldGameObject = new GameObject("ShieldGameObject");
+        shield.EmptyShieldIcon = new GameObject("EmptyShieldIcon");
+        shield.ShieldMeterSprite = new GameObject("Meter").AddComponent<UISprite>();
+        shield.ReticleSprite = new GameObject("Reticle").AddComponent<UISprite>();
+        shield.TweenOn();
+        Assert.Equal(Vector3.zero, shield.ShieldGameObject.transform.localPosition);
+        shield.TweenOff();
+        World.Frames(1, 0.3f);
+        World.Frames(1, 0.3f);
+        Assert.False(shieldObject.activeSelf);
+        Assert.Equal(new Vector3(150, 100, 0), shield.ShieldGameObject.transform.localPosition);
+        shield.TweenOn();
+        World.Frames(1, 0.5f);
+        Assert.Equal(new Vector3(-90, 100, 0), shield.ShieldGameObject.transform.localPosition);
+        shield.setShieldAmount(0);
+        Assert.True(shield.EmptyShieldIcon.activeSelf);
+        Assert.Equal(0f, shield.ShieldMeterSprite.fillAmount);
+
+        ExecuteButtonController execute = new GameObject("Execute").AddComponent<ExecuteButtonController>();
+        execute.TweenOff();
+        World.Frames(2, 0.2f);
+        Assert.False(execute.gameObject.activeSelf);
+        execute.TweenOn();
+        World.Frames(1, 0.4f);
+        Assert.Equal(Vector3.one, execute.transform.localScale);
+
+        GameObject reticle = new GameObject("Reticle");
+        reticle.SetActive(false);
+        ReticleAmbientTween ambient = reticle.AddComponent<ReticleAmbientTween>();
+        ambient.InnerReticle = new GameObject("Inner");
+        ambient.HashLines = new GameObject("Hash");
+        reticle.SetActive(true);
+        for (int i = 0; i < 30 && reticle.transform.localPosition == Vector3.zero; i++) World.Frames(1, 1f);
+        Assert.NotEqual(Vector3.zero, reticle.transform.localPosition);
+    }
+
+    [Fact]
+    public void TheDossierMapFollowsThePlayerAndTheCompassTheHeading()
+    {
+        World.NewScene("sam", "Title", "52.3702,4.8952");
+        Environment.SetEnvironmentVariable("UNITY_HEADING", "90");
+        World.Frames(2);
+        Assert.Equal(52.3702f, LocationManager.Instance.Latitude, 3);
+        Assert.Equal(90f, LocationManager.Instance.Heading);
+
+        World.Command("send Title StartPressed");
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        TargetDossierScreen dossier = (TargetDossierScreen)LS_UIManager.Instance.PushScreen("TargetDossier");
+        GoogleMap map = dossier.GetComponent<GoogleMap>();
+        World.Until(() => map.destinationTex.mainTexture != null, "the map image");
+        Assert.Equal(512, map.destinationTex.mainTexture.width);
+        Assert.True(map.destinationTex.gameObject.activeSelf);
+        Assert.Equal(0.25f, map.destinationTex.uvRect.x, 3);
+        Assert.Equal(0.25f, map.destinationTex.uvRect.y, 3);
+
+        Environment.SetEnvironmentVariable("UNITY_LOCATION", "52.3702,4.9052");
+        World.Frames(2);
+        // 0.01 degrees east at zoom 14 is 119 pixels, a quarter of the 512 pixel map.
+        Assert.Equal(0.25f + 119.3f / 512f, map.destinationTex.uvRect.x, 2);
+        Assert.Equal("Not Available", Field<UILabel>(dossier, "TargetName").text);
+    }
+
+    [Fact]
+    public void TheProjectionIsWebMercator()
+    {
+        GoogleMapsAPIProjection world = new GoogleMapsAPIProjection(0);
+        Vector2 origin = world.FromCoordinatesToPixel(new Vector2(0, 0));
+        Assert.Equal(128f, origin.x, 3);
+        Assert.Equal(128f, origin.y, 3);
+        Vector2 northEast = world.FromCoordinatesToPixel(new Vector2(85.0511f, 180f));
+        Assert.Equal(256f, northEast.x, 3);
+        Assert.Equal(0f, northEast.y, 1);
+        Assert.Equal(1f, world.MetersToPixels(0, 156543.03f), 3);
+        Assert.Equal(4f, new GoogleMapsAPIProjection(1).MetersToPixels(60, 156543.03f), 3);
+    }
+
+    [Fact]
+    public void ATargetWhoQuitsIsStampedEliminatedAndTheDossierCloses()
+    {
+        World.NewScene("tara");
+        World.Command("send Title StartPressed");
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        World.Command("send MainMenu StartGamePressed");
+        World.Frames(2);
+        World.Command("send CreateGame CreateGamePressed");
+        World.Until(() => World.Screen<GameQueueScreen>() != null && World.Screen<GameQueueScreen>().GameIdNumber.text.Length == 6, "the game queue");
+        string code = World.Screen<GameQueueScreen>().GameIdNumber.text;
+        OtherPlayer uma = new OtherPlayer("uma");
+        uma.Call(HttpMethod.Post, "/games/" + code + "/join");
+        World.Until(() => World.Screen<GameInfoScreen>() != null && AssassinGameManager.Missions.Count == 1, "the started game");
+        World.Settle();
+        World.Command("send GameInfo MissionButtonPressed");
+        World.Until(() => World.Show().Contains("TargetName: \"uma\""), "the dossier");
+        TargetDossierScreen dossier = World.Screen<TargetDossierScreen>();
+        GameObject stamp = Field<GameObject>(dossier, "EliminatedStamp");
+        Assert.False(stamp.activeSelf);
+
+        uma.Call(HttpMethod.Delete, "/games/" + code + "/join");
+        World.Until(() => stamp.activeSelf, "the eliminated stamp", 10f);
+        Assert.Equal("TARGET", Field<UILabel>(dossier, "PlayerEliminatedType").text);
+        World.Frames(1, 0.5f);
+        Assert.Equal(Vector3.one, stamp.transform.localScale);
+        World.Until(() => dossier == null, "the dossier to close by itself", 10f);
+        Assert.NotNull(World.Screen<GameInfoScreen>());
+    }
+
+    [Fact]
+    public void TheExampleTakesCommandsFromItsInput()
+    {
+        string example = Path.Combine(AppContext.BaseDirectory, "Example.dll");
+        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + example + "\"")
+        {
+            RedirectStandardInput = true,
+            RedirectStandardOutput = true,
+            RedirectStandardError = true,
+            UseShellExecute = false
+        };
+        start.Environment["MITENIA_USER"] = "victor";
+        using (Process process = Process.Start(start))
+        {
+            process.ErrorDataReceived += (sender, e) => { };
+            process.BeginErrorReadLine();
+            process.StandardInput.WriteLine("show");
+            process.StandardInput.WriteLine("send Title StartPressed");
+            process.StandardInput.WriteLine("wait 0.5");
+            process.StandardInput.WriteLine("show");
+            process.StandardInput.WriteLine("send Nothing Here");
+            process.StandardInput.WriteLine("quit");
+            string output = process.StandardOutput.ReadToEnd();
+            Assert.True(process.WaitForExit(30000));
+            Assert.Contains("  Title(Clone)\n", output);
+            Assert.Contains("  MainMenu(Clone)\n", output);
+            Assert.Contains("no active object Nothing", output);
+        }
+    }
+}
