@@ -161,6 +161,38 @@ public class GameFlowTests
     }
 
     [Fact]
+    public void TheCreatorOfARingGameSeesJoinsAndStartsItAndLeavingEndsADuel()
+    {
+        World.NewScene("wendy");
+        string duel = CreateGame();
+        World.Command("send GameQueue LeaveButtonPressed");
+        OtherPlayer xena = new OtherPlayer("xena");
+        World.Until(() => xena.Call(HttpMethod.Get, "/games/" + duel).Contains("\"status\":553"), "the left duel to end");
+
+        string ring = null;
+        AssassinGameManager.Instance.CreateGame("Circle", 581, (status, www, result, data) =>
+        {
+            MiteNiaCreateGameResponse created = new MiteNiaCreateGameResponse();
+            UxMiniJSONDecorator.DecorateObjectFromJSON(www.text, created);
+            ring = created.game_code;
+        }, null);
+        World.Until(() => ring != null, "the ring game");
+        bool joined = false;
+        AssassinGameManager.Instance.JoinGame(ring, (status, www, result, data) => joined = true, null);
+        World.Until(() => joined, "the join");
+        GameQueueScreen queue = (GameQueueScreen)LS_UIManager.Instance.PushScreen("GameQueue");
+        queue.SetGameID(ring);
+        World.Until(() => World.Show().Contains("PlayerName: \"wendy\""), "the ring's queue");
+        Assert.Contains("StartButton", World.Show());
+
+        xena.Call(HttpMethod.Post, "/games/" + ring + "/join");
+        World.Until(() => World.Show().Contains("PlayerName: \"xena\""), "the joined player, without a press");
+        World.Command("send GameQueue StartButtonPressed");
+        World.Until(() => World.Screen<GameInfoScreen>() != null, "the started game's info");
+        Assert.Equal(551, AssassinGameManager.Instance.FindGameBeingPlayed(ring).GameStatus);
+    }
+
+    [Fact]
     public void OnlyOneGameAtATimeUnlessThePlayerQuitsTheOld()
     {
         World.NewScene("judy");

@@ -222,7 +222,18 @@ public class AssassinGameManager : UxSingletonBehaviour<AssassinGameManager>
 
     public void EndGame(string GameCode, Action<int, WWW, MiteNiaManager.MiteNiaResult, object> Callback)
     {
-        Request(MiteNiaManager.HTTPRequestType.Delete, "/games/" + WWW.EscapeURL(GameCode), null, Callback, null, ReadGameInfo);
+        Request(MiteNiaManager.HTTPRequestType.Post, "/games/" + WWW.EscapeURL(GameCode), DeleteFields(), Callback, null, ReadGameInfo);
+    }
+
+    /// <summary>
+    /// WWW only sends GET and POST, so a DELETE goes as a POST that names the method, as the
+    /// server's framework expects.
+    /// </summary>
+    private static List<Tuple<string, string>> DeleteFields()
+    {
+        List<Tuple<string, string>> Fields = new List<Tuple<string, string>>();
+        Fields.Add(Tuple.Create("_method", "delete"));
+        return Fields;
     }
 
     /// <summary>
@@ -232,7 +243,7 @@ public class AssassinGameManager : UxSingletonBehaviour<AssassinGameManager>
     {
         foreach (MiteNiaGame Game in GamesBeingPlayed)
         {
-            Request(MiteNiaManager.HTTPRequestType.Delete, "/games/" + WWW.EscapeURL(Game.GameInviteCode) + "/join", null, null, null, null);
+            Request(MiteNiaManager.HTTPRequestType.Post, "/games/" + WWW.EscapeURL(Game.GameInviteCode) + "/join", DeleteFields(), null, null, null);
             Unsubscribe(Game.GameChannel);
         }
         GamesBeingPlayed.Clear();

@@ -228,6 +228,9 @@ namespace MiteniaServerStandIn
                 }
                 ParseForm(Encoding.UTF8.GetString(body, 0, read), request.Form);
             }
+            // A client that can only POST names the method it means, as Rails' forms do.
+            string method;
+            if (request.Method == "POST" && request.Form.TryGetValue("_method", out method)) request.Method = method.ToUpperInvariant();
             return request;
         }
 
