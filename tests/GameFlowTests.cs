@@ -14,7 +14,7 @@ public class GameFlowTests
         World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
     }
 
-    private static string CreateGame()
+    internal static string CreateGame()
     {
         ToMainMenu();
         World.Command("send MainMenu StartGamePressed");
@@ -25,12 +25,17 @@ public class GameFlowTests
         return World.Screen<GameQueueScreen>().GameIdNumber.text;
     }
 
-    private static string JoinByCode(string code)
+    private static void OpenJoinScreen()
     {
         ToMainMenu();
         World.Command("send MainMenu JoinGamePressed");
         World.Until(() => World.Screen<JoinGameScreen>() != null, "the join screen");
         World.Frames(2);
+    }
+
+    private static string JoinByCode(string code)
+    {
+        OpenJoinScreen();
         World.Command("set GameInviteCode " + code);
         World.Command("send JoinGame JoinGamePressed");
         World.Until(() => !(World.Screen<LS_UIScreen>() is JoinGameScreen) || World.Screen<JoinGameScreen>().GameStatus.text != "Joining game...", "the join result");
@@ -112,10 +117,7 @@ public class GameFlowTests
         string other = NewGameOf(erin, 581);
         World.NewScene("grace");
         Environment.SetEnvironmentVariable("MITENIA_QR", "http://mitenia.com/AssassinGameCode/" + other);
-        ToMainMenu();
-        World.Command("send MainMenu JoinGamePressed");
-        World.Until(() => World.Screen<JoinGameScreen>() != null, "the join screen");
-        World.Frames(1);
+        OpenJoinScreen();
         World.Command("send JoinGame ScanCodePressed");
         World.Until(() => World.Screen<GameQueueScreen>() != null && World.Show().Contains("PlayerName: \""), "the game queue after a scan");
         Assert.Contains("GameIdNumber: \"" + other + "\"", World.Show());

@@ -35,7 +35,7 @@ public class ScreenTests
         Assert.Equal(1f, create.CreateButton.GetComponent<UIWidget>().alpha);
         Assert.Equal(Vector3.one, create.BottomPanel.transform.localScale);
         Assert.False(World.Screen<LS_UIScreen>() is MainMenuScreen);
-        Assert.False(World.Show().Contains("MainMenu(Clone)"));
+        Assert.DoesNotContain("MainMenu(Clone)", World.Show());
 
         World.Command("send CreateGame BackButtonPressed");
         World.Frames(1);
@@ -162,13 +162,7 @@ public class ScreenTests
     public void ATargetWhoQuitsIsStampedEliminatedAndTheDossierCloses()
     {
         World.NewScene("tara");
-        World.Command("send Title StartPressed");
-        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
-        World.Command("send MainMenu StartGamePressed");
-        World.Frames(2);
-        World.Command("send CreateGame CreateGamePressed");
-        World.Until(() => World.Screen<GameQueueScreen>() != null && World.Screen<GameQueueScreen>().GameIdNumber.text.Length == 6, "the game queue");
-        string code = World.Screen<GameQueueScreen>().GameIdNumber.text;
+        string code = GameFlowTests.CreateGame();
         OtherPlayer uma = new OtherPlayer("uma");
         uma.Call(HttpMethod.Post, "/games/" + code + "/join");
         World.Until(() => World.Screen<GameInfoScreen>() != null && AssassinGameManager.Missions.Count == 1, "the started game");
