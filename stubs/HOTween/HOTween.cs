@@ -10,7 +10,6 @@ namespace Holoville.HOTween
 {
     public enum EaseType
     {
-        Linear,
         EaseInQuad,
         EaseOutQuad,
         EaseInOutQuad,
@@ -166,7 +165,7 @@ namespace Holoville.HOTween
                     if (t < 2.5f / 2.75f) { t -= 2.25f / 2.75f; return 7.5625f * t * t + 0.9375f; }
                     t -= 2.625f / 2.75f;
                     return 7.5625f * t * t + 0.984375f;
-                default: return t;
+                default: throw new ArgumentOutOfRangeException("ease");
             }
         }
     }
