@@ -264,6 +264,54 @@ public class GameFlowTests
     }
 
     [Fact]
+    public void TheWinnerIsAnnouncedWhenAWatchedGameEnds()
+    {
+        World.NewScene("yara");
+        World.Frames(1);
+        MiteNiaGame game = new MiteNiaGame();
+        game.AddPlayer(1, 10, "ann", "", 752, 1, -1, 0);
+        game.AddPlayer(2, 20, "bea", "", 752, 4, -1, 0);
+        game.GameStatus = 553;
+        World.Frames(1);
+        Assert.Null(World.Screen<AlertScreen>());
+        game.GameStatus = 551;
+        game.GameStatus = 553;
+        World.Frames(1);
+        Assert.Equal("The operation has been won by bea", World.Screen<AlertScreen>().AlertText.text);
+
+        // A player without a score yet defers the verdict to the next status.
+        game.AddPlayer(3, 30, "cy", "", 752, -1, -1, 0);
+        game.GameStatus = 551;
+        game.GameStatus = 553;
+        Assert.True(game.SignalWin);
+    }
+
+    [Fact]
+    public void CreatingAGameWithoutTheServerSaysSo()
+    {
+        World.NewScene("zack");
+        World.Command("send Title StartPressed");
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        World.Command("send MainMenu StartGamePressed");
+        World.Frames(2);
+        string server = Environment.GetEnvironmentVariable("MITENIA_SERVER");
+        PlayerPrefs.SetString("MiteNiaSession", "stored");
+        Environment.SetEnvironmentVariable("MITENIA_SERVER", "http://127.0.0.1:9");
+        try
+        {
+            World.Command("send CreateGame CreateGamePressed");
+            CreateGameScreen create = World.Screen<CreateGameScreen>();
+            Assert.Equal("CREATING GAME...", create.GameStatus.text);
+            World.Until(() => create.GameStatus.text == "ERROR CONNECTING", "the connection error");
+            Assert.Equal(Color.red, create.GameStatus.color);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("MITENIA_SERVER", server);
+        }
+    }
+
+    [Fact]
     public void TimesAndRepliesAreReadAsTheScreensNeedThem()
     {
         int inAnHour = (int)(DateTime.UtcNow.AddHours(26).AddSeconds(5) - new DateTime(1970, 1, 1)).TotalSeconds;
