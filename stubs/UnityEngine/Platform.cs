@@ -369,7 +369,6 @@ namespace UnityEngine
 
     public class GUIContent
     {
-        public string text;
     }
 
     public class GUILayoutOption

@@ -190,6 +190,10 @@ namespace UnityEngine
             {
                 Debug.LogException(ex.InnerException);
             }
+            catch (ArgumentException ex)
+            {
+                Debug.LogException(ex);
+            }
             return true;
         }
 
