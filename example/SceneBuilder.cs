@@ -26,6 +26,15 @@ public static class SceneBuilder
         { "WaitingForConnection", typeof(WaitingForConnectionScreen) },
     };
 
+    /// <summary>The row prefabs, by the field that holds them.</summary>
+    private static readonly Dictionary<string, Type> Rows = new Dictionary<string, Type>
+    {
+        { "PlayerItemPrefab", typeof(PlayerInfoEntry) },
+        { "DeviceItemPrefab", typeof(DeviceEntry) },
+        { "GameItemPrefab", typeof(GameEntry) },
+        { "MissionItemPrefab", typeof(MissionEntry) },
+    };
+
     /// <summary>The top-level objects of the scene built last.</summary>
     public static readonly List<GameObject> Roots = new List<GameObject>();
 
@@ -160,14 +169,7 @@ public static class SceneBuilder
             if (name.EndsWith("Prefab"))
             {
                 if (name == "canvasPrefab") return null;
-                Dictionary<string, Type> rows = new Dictionary<string, Type>
-                {
-                    { "PlayerItemPrefab", typeof(PlayerInfoEntry) },
-                    { "DeviceItemPrefab", typeof(DeviceEntry) },
-                    { "GameItemPrefab", typeof(GameEntry) },
-                    { "MissionItemPrefab", typeof(MissionEntry) },
-                };
-                return RowPrefab(rows[name]);
+                return RowPrefab(Rows[name]);
             }
             GameObject child = ChildObject(owner, name);
             if (name.Contains("Label") || name.Contains("Text")) child.AddComponent<UILabel>();
