@@ -111,6 +111,7 @@ public static class SceneBuilder
             map.destinationTex.width = map.size;
             map.destinationTex.height = map.size;
             map.DisplayedSize = 0.5f;
+            map.autoLocateCenter = false;
         }
         Add(screen, type);
         if (type == typeof(CreateGameScreen))

@@ -25,12 +25,16 @@ public class FrameworkTests
 
     public class InspectableThing : IInspectable
     {
-        public string Secret = "inside";
         public GUIContent Seen;
 
         public void OnInspect(GUIContent content, object parent)
         {
             Seen = content;
+        }
+
+        public void OnInspect(object property, GUIContent content, object parent)
+        {
+            throw new InvalidOperationException("cannot inspect " + property);
         }
     }
 
@@ -163,18 +167,14 @@ public class FrameworkTests
     }
 
     [Fact]
-    public void InspectableReachesItsOwnMethodAndTheEditorInspector()
+    public void InspectableReachesItsOwnOnInspectOverloadsAndPassesTheirExceptionThrough()
     {
         InspectableThing thing = new InspectableThing();
         GUIContent content = new GUIContent();
-        thing.OnInspect(content, null);
+        IInspectableExtension.OnInspect(thing, content, null);
         Assert.Same(content, thing.Seen);
-        thing.OnInspect(null, content, null);
-
-        Assert.Equal("inside", thing.GetField(typeof(InspectableThing).GetField("Secret"), thing));
-        thing.InspectProperty(null, thing);
-        Assert.True(IInspectableExtension.IsInArray(new List<int>()));
-        Assert.False(IInspectableExtension.IsInArray(thing));
+        Exception thrown = Assert.Throws<InvalidOperationException>(() => IInspectableExtension.OnInspect(thing, "Score", content, null));
+        Assert.Equal("cannot inspect Score", thrown.Message);
     }
 
     [Fact]

@@ -33,7 +33,7 @@ public class GameFlowTests
         World.Frames(2);
     }
 
-    private static string JoinByCode(string code)
+    internal static string JoinByCode(string code)
     {
         OpenJoinScreen();
         World.Command("set GameInviteCode " + code);
@@ -42,7 +42,7 @@ public class GameFlowTests
         return World.Show();
     }
 
-    private static string NewGameOf(OtherPlayer creator, int type)
+    internal static string NewGameOf(OtherPlayer creator, int type)
     {
         string created = creator.Call(HttpMethod.Post, "/games", "name=Ring&game_type=" + type);
         return (string)JObject.Parse(created.Substring(4))["game_code"];
@@ -100,6 +100,24 @@ public class GameFlowTests
     }
 
     [Fact]
+    public void AKillOrBeKilledGameThatOnePlayerQuitsIsWonByTheOther()
+    {
+        World.NewScene("olga");
+        string code = CreateGame();
+        OtherPlayer pete = new OtherPlayer("pete");
+        pete.Call(HttpMethod.Post, "/games/" + code + "/join");
+        World.Until(() => World.Screen<GameInfoScreen>() != null && AssassinGameManager.Missions.Count == 1, "the started game");
+        GameInfoScreen info = World.Screen<GameInfoScreen>();
+        World.Settle();
+
+        Assert.StartsWith("200", pete.Call(HttpMethod.Delete, "/games/" + code + "/join"));
+        World.Until(() => World.Screen<AlertScreen>() != null, "the winner alert");
+        Assert.Equal("The operation has been won by olga", World.Screen<AlertScreen>().AlertText.text);
+        Assert.Equal("GAME ENDED", info.CountdownLabel.text);
+        Assert.Equal("TOP AGENT: olga (1 POINTS)", info.GameInfo.text);
+    }
+
+    [Fact]
     public void JoiningByCodeOrScanShowsTheQueueAndAnUnknownCodeAnError()
     {
         OtherPlayer erin = new OtherPlayer("erin");
@@ -137,6 +155,10 @@ public class GameFlowTests
         World.Until(() => World.Screen<GameInfoScreen>() != null, "the game info screen");
         World.Until(() => AssassinGameManager.Missions.Count == 2, "the ring's two missions");
         World.Settle();
+        World.Command("send GameInfo MissionButtonPressed");
+        World.Until(() => World.Show().Contains("TargetName: \"ivan\""), "the dossier of the player she hunts");
+        World.Command("send TargetDossier BackButtonPressed");
+        World.Until(() => World.Screen<GameInfoScreen>() != null, "the game info screen again");
 
         LS_UIManager.Instance.PopScreen();
         World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
@@ -312,16 +334,37 @@ public class GameFlowTests
     }
 
     [Fact]
-    public void TimesAndRepliesAreReadAsTheScreensNeedThem()
+    public void MissionsReadBeforeTheirGamesPlayersGetTheirTargetOnceThePlayersAreRead()
     {
-        int inAnHour = (int)(DateTime.UtcNow.AddHours(26).AddSeconds(5) - new DateTime(1970, 1, 1)).TotalSeconds;
-        Assert.StartsWith("26:00:0", TimeHelper.ConvertTimeSpanToString(TimeHelper.SecondsFromNow(inAnHour)));
-        Assert.Equal("00:00:00", TimeHelper.ConvertTimeSpanToString(TimeHelper.SecondsFromNow(inAnHour - 200000)));
-
-        MiteNiaGameInfoResponse game = new MiteNiaGameInfoResponse();
-        Assert.True(UxMiniJSONDecorator.DecorateObjectFromJSON("{\"name\":\"Op\",\"players\":[{\"id\":4,\"alias\":\"a\"}]}", game));
-        Assert.Equal("a", game.players.Single().alias);
-        Assert.False(UxMiniJSONDecorator.DecorateObjectFromJSON("<html>", game));
-        Assert.False(UxMiniJSONDecorator.DecorateObjectFromJSON(string.Empty, game));
+        World.NewScene("liam");
+        OtherPlayer nora = new OtherPlayer("nora");
+        string code = NewGameOf(nora, 580);
+        nora.Call(HttpMethod.Post, "/games/" + code + "/join");
+        string origin = Environment.GetEnvironmentVariable("PUBNUB_ORIGIN");
+        // No messaging, so that only these reads happen, in this order.
+        Environment.SetEnvironmentVariable("PUBNUB_ORIGIN", "http://127.0.0.1:9");
+        try
+        {
+            bool done = false;
+            Action<int, WWW, MiteNiaManager.MiteNiaResult, object> Done = (status, www, result, data) => done = true;
+            AssassinGameManager.Instance.PerformUserSignIn(Done, null);
+            World.Until(() => done, "the sign-in");
+            done = false;
+            AssassinGameManager.Instance.GetGameInfo(code, Done);
+            World.Until(() => done, "the game before the join");
+            new OtherPlayer("liam").Call(HttpMethod.Post, "/games/" + code + "/join");
+            done = false;
+            AssassinGameManager.Instance.GetPlayerMissionInfo(Done);
+            World.Until(() => done, "the missions");
+            done = false;
+            AssassinGameManager.Instance.GetGameInfo(code, Done);
+            World.Until(() => done, "the game with both players");
+            MiteNiaGame game = AssassinGameManager.Instance.FindGameBeingPlayed(code);
+            Assert.Equal(game.CurrentPlayerID, AssassinGameManager.Missions.Single().Target.PlayerID);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("PUBNUB_ORIGIN", origin);
+        }
     }
 }

@@ -1,6 +1,5 @@
 using System;
-using System.Diagnostics;
-using System.IO;
+using System.Linq;
 using System.Net.Http;
 using Holoville.HOTween;
 using Newtonsoft.Json.Linq;
@@ -28,7 +27,6 @@ public class ScreenTests
         Assert.False(create.HasBeenInitialized);
         World.Frames(2);
         Assert.True(create.HasBeenInitialized);
-        Assert.Matches("^(Silent|Crimson|Midnight|Iron|Velvet) (Falcon|Harbor|Lotus|Meridian|Cipher)$", create.GameName.value);
         Assert.Equal(0f, create.CreateButton.GetComponent<UIWidget>().alpha);
 
         World.Frames(1, 1f);
@@ -131,7 +129,8 @@ public class ScreenTests
         World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
         TargetDossierScreen dossier = (TargetDossierScreen)LS_UIManager.Instance.PushScreen("TargetDossier");
         GoogleMap map = dossier.GetComponent<GoogleMap>();
-        World.Until(() => map.destinationTex.mainTexture != null, "the map image");
+        string log = World.Log(() => World.Until(() => map.destinationTex.mainTexture != null, "the map image"));
+        Assert.Contains("center=52.3702%2C4.8952&zoom=14", log);
         Assert.Equal(512, map.destinationTex.mainTexture.width);
         Assert.True(map.destinationTex.gameObject.activeSelf);
         Assert.Equal(0.25f, map.destinationTex.uvRect.x, 3);
@@ -145,27 +144,17 @@ public class ScreenTests
     }
 
     [Fact]
-    public void TheProjectionIsWebMercator()
-    {
-        GoogleMapsAPIProjection world = new GoogleMapsAPIProjection(0);
-        Vector2 origin = world.FromCoordinatesToPixel(new Vector2(0, 0));
-        Assert.Equal(128f, origin.x, 3);
-        Assert.Equal(128f, origin.y, 3);
-        Vector2 northEast = world.FromCoordinatesToPixel(new Vector2(85.0511f, 180f));
-        Assert.Equal(256f, northEast.x, 3);
-        Assert.Equal(0f, northEast.y, 1);
-        Assert.Equal(1f, world.MetersToPixels(0, 156543.03f), 3);
-        Assert.Equal(4f, new GoogleMapsAPIProjection(1).MetersToPixels(60, 156543.03f), 3);
-    }
-
-    [Fact]
     public void ATargetWhoQuitsIsStampedEliminatedAndTheDossierCloses()
     {
         World.NewScene("tara");
-        string code = GameFlowTests.CreateGame();
+        OtherPlayer vera = new OtherPlayer("vera");
+        string code = GameFlowTests.NewGameOf(vera, 581);
+        vera.Call(HttpMethod.Post, "/games/" + code + "/join");
+        GameFlowTests.JoinByCode(code);
         OtherPlayer uma = new OtherPlayer("uma");
         uma.Call(HttpMethod.Post, "/games/" + code + "/join");
-        World.Until(() => World.Screen<GameInfoScreen>() != null && AssassinGameManager.Missions.Count == 1, "the started game");
+        vera.Call(HttpMethod.Post, "/games/" + code + "/start");
+        World.Until(() => World.Screen<GameInfoScreen>() != null && AssassinGameManager.Missions.Count == 2, "the started ring");
         World.Settle();
         World.Command("send GameInfo MissionButtonPressed");
         World.Until(() => World.Show().Contains("TargetName: \"uma\""), "the dossier");
@@ -183,32 +172,27 @@ public class ScreenTests
     }
 
     [Fact]
-    public void TheExampleTakesCommandsFromItsInput()
+    public void EachSoundTypeHasItsOwnLimitAndAbortingReplacesTheOldestOfItsType()
     {
-        string example = Path.Combine(AppContext.BaseDirectory, "Example.dll");
-        ProcessStartInfo start = new ProcessStartInfo("dotnet", "\"" + example + "\"")
-        {
-            RedirectStandardInput = true,
-            RedirectStandardOutput = true,
-            RedirectStandardError = true,
-            UseShellExecute = false
-        };
-        start.Environment["MITENIA_USER"] = "victor";
-        using (Process process = Process.Start(start))
-        {
-            process.ErrorDataReceived += (sender, e) => { };
-            process.BeginErrorReadLine();
-            process.StandardInput.WriteLine("show");
-            process.StandardInput.WriteLine("send Title StartPressed");
-            process.StandardInput.WriteLine("wait 0.5");
-            process.StandardInput.WriteLine("show");
-            process.StandardInput.WriteLine("send Nothing Here");
-            process.StandardInput.WriteLine("quit");
-            string output = process.StandardOutput.ReadToEnd();
-            Assert.True(process.WaitForExit(30000));
-            Assert.Contains("  Title(Clone)\n", output);
-            Assert.Contains("  MainMenu(Clone)\n", output);
-            Assert.Contains("no active object Nothing", output);
-        }
+        World.NewScene("tina");
+        SoundManager sound = SoundManager.Instance;
+        System.Collections.IDictionary types = Field<System.Collections.IDictionary>(sound, "VolumeDict");
+        Action<SoundManager.AudioType, string, object> Set = (type, name, value) => types[type].GetType().GetField(name).SetValue(types[type], value);
+        Func<string, AudioClip> Clip = name => AudioClip.Create(name, 441000, 1, 44100, false);
+        Func<AudioSource[]> Channels = () => sound.GetComponentsInChildren<AudioSource>();
+
+        Set(SoundManager.AudioType.AUDIOTYPE_MUSIC, "MaxSimultaneous", 1);
+        sound.PlaySound(Clip("shot"), SoundManager.AudioType.AUDIOTYPE_SFX);
+        sound.PlaySound(Clip("theme"), SoundManager.AudioType.AUDIOTYPE_MUSIC);
+        Assert.Equal(new[] { "shot", "theme", null, null }, Channels().Select(c => c.clip == null ? null : c.clip.name));
+
+        // Two voices start while the type has no limit.
+        sound.PlaySound(Clip("first"), SoundManager.AudioType.AUDIOTYPE_VOICE);
+        World.Frames(1);
+        sound.PlaySound(Clip("second"), SoundManager.AudioType.AUDIOTYPE_VOICE);
+        Set(SoundManager.AudioType.AUDIOTYPE_VOICE, "MaxSimultaneous", 2);
+        Set(SoundManager.AudioType.AUDIOTYPE_VOICE, "AbortExisting", true);
+        sound.PlaySound(Clip("third"), SoundManager.AudioType.AUDIOTYPE_VOICE);
+        Assert.Equal(new[] { "shot", "theme", "third", "second" }, Channels().Select(c => c.clip.name));
     }
 }

@@ -371,6 +371,8 @@ public class AssassinGameManager : UxSingletonBehaviour<AssassinGameManager>
                 Game.CurrentPlayerID = Info.id;
             }
         }
+        // Missions read before these players were known get their targets' player IDs now.
+        MapMissions();
         Game.GameStatus = Response.status;
         Subscribe(Game.GameChannel, Game.GameInviteCode);
         return true;

@@ -30,20 +30,6 @@ public class BluetoothManager : UxBehaviour
     private static List<string> ReportedDevices = new List<string>();
     private static Dictionary<string, bool> ReportedConnections = new Dictionary<string, bool>();
 
-    private static AndroidJavaObject _javaObj = null;
-
-    private static AndroidJavaObject JavaObj
-    {
-        get
-        {
-            if (_javaObj == null)
-            {
-                _javaObj = new AndroidJavaClass("com.mitenia.assassin.MiteniaUnityActivity").GetStatic<AndroidJavaObject>("thisActivity");
-            }
-            return _javaObj;
-        }
-    }
-
     public override void Initialize()
     {
         base.Initialize();
@@ -225,22 +211,22 @@ public class BluetoothManager : UxBehaviour
 
     public static void EnableBluetoothListenSocket(string Name, string UUID)
     {
-        JavaObj.Call("EnableBluetoothListenSocket", Name, UUID);
+        MiteNiaManager.JavaObj.Call("EnableBluetoothListenSocket", Name, UUID);
     }
 
     public static void DisableBluetoothListenSocket()
     {
-        JavaObj.Call("DisableBluetoothListenSocket");
+        MiteNiaManager.JavaObj.Call("DisableBluetoothListenSocket");
     }
 
     public static void EnableSocketRead(string SocketID)
     {
-        JavaObj.Call("EnableSocketRead", SocketID);
+        MiteNiaManager.JavaObj.Call("EnableSocketRead", SocketID);
     }
 
     public static byte[] ReadSocketData(string SocketID)
     {
-        return JavaObj.Call<byte[]>("ReadSocketData", SocketID);
+        return MiteNiaManager.JavaObj.Call<byte[]>("ReadSocketData", SocketID);
     }
 
     public static void AddIncomingConnectionListener(SocketDelegate Listener)

@@ -99,6 +99,7 @@ public class SoundManager : UxSingletonBehaviour<SoundManager>
         foreach(AudioType type in System.Enum.GetValues(typeof(AudioType)))
         {
             AudioTypeData NewData = new AudioTypeData();
+            NewData.type = type;
             NewData.Volume = 1.0f;
             NewData.MaxSimultaneous = 0;
 
@@ -191,6 +192,7 @@ public class SoundManager : UxSingletonBehaviour<SoundManager>
             // Update that channel!
             AudioChannels[ToUpdate].clip = soundToPlay;
             AudioChannels[ToUpdate].data = VolumeDict[audioType];
+            AudioChannels[ToUpdate].TimeStarted = Time.time;
 
             AudioChannels[ToUpdate].source.clip = soundToPlay;
             AudioChannels[ToUpdate].source.volume = VolumeDict[audioType].Volume;

@@ -20,15 +20,12 @@ namespace PubNubMessaging.Core
 
     public class PubnubClientError
     {
-        public int StatusCode;
         public string Message;
         public string Channel;
     }
 
     public class RequestState<T>
     {
-        public string[] Channels;
-        public ResponseType Type;
         public PubnubWebRequest Request;
         public PubnubWebResponse Response;
         public long Timetoken;
@@ -179,8 +176,6 @@ namespace PubNubMessaging.Core
             while (state.Reconnect)
             {
                 RequestState<T> request = new RequestState<T>();
-                request.Channels = state.Channels;
-                request.Type = state.Type;
                 request.Timetoken = (long)state.Timetoken;
                 try
                 {

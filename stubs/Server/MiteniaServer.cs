@@ -142,11 +142,6 @@ namespace MiteniaServerStandIn
             thread.Start();
         }
 
-        public void Stop()
-        {
-            listener.Stop();
-        }
-
         private void Serve(TcpClient client)
         {
             using (client)
@@ -265,7 +260,7 @@ namespace MiteniaServerStandIn
                 }
                 if (parts[1] == "missions" && request.Method == "GET")
                 {
-                    return Json(200, missions.Where(m => m.AssassinId == user.Id || m.TargetId == user.Id).Select(m => MissionInfo(m, user)).ToList());
+                    return Json(200, missions.Where(m => m.AssassinId == user.Id || m.TargetId == user.Id).OrderBy(m => m.AssassinId == user.Id ? 0 : 1).Select(m => MissionInfo(m, user)).ToList());
                 }
                 if (parts[1] == "games" && parts.Length == 2 && request.Method == "POST") return CreateGame(request, user);
                 if (parts[1] != "games" || parts.Length < 3) return Json(404, new { error = "Not found" });
@@ -406,8 +401,15 @@ namespace MiteniaServerStandIn
             Player player = game.Players.FirstOrDefault(p => p.UserId == user.Id);
             if (player == null) return Json(404, new { error = "Not in this game" });
             game.Players.Remove(player);
-            foreach (Mission mission in missions.Where(m => m.GameCode == game.Code && (m.AssassinId == user.Id || m.TargetId == user.Id) && m.Status == 650)) mission.Status = 652;
+            foreach (Mission mission in missions.Where(m => m.GameCode == game.Code && (m.AssassinId == user.Id || m.TargetId == user.Id) && m.Status == 650))
+            {
+                mission.Status = 652;
+                // In a started game, a quit scores for the player hunting the quitter.
+                Player hunter = game.Players.FirstOrDefault(p => p.UserId == mission.AssassinId);
+                if (game.Status == 551 && mission.TargetId == user.Id && hunter != null) hunter.Score++;
+            }
             Publish(game.Channel, 402, player.Id, user.Alias);
+            if (game.Status == 551 && game.Players.Count < 2) End(game);
             return Json(200, new { });
         }
 
@@ -454,14 +456,16 @@ namespace MiteniaServerStandIn
         private Response EndGame(Game game, User user)
         {
             if (!game.Players.Any(p => p.UserId == user.Id) && game.CreatorId != user.Id) return Json(422, new { error = "Not in this game" });
-            if (game.Status != 553)
-            {
-                game.Status = 553;
-                game.EndTime = DateTime.UtcNow;
-                foreach (Mission mission in missions.Where(m => m.GameCode == game.Code)) mission.Status = 652;
-                Publish(game.Channel, 301, game.Id, "553");
-            }
+            if (game.Status != 553) End(game);
             return Json(200, GameInfo(game, user));
+        }
+
+        private void End(Game game)
+        {
+            game.Status = 553;
+            game.EndTime = DateTime.UtcNow;
+            foreach (Mission mission in missions.Where(m => m.GameCode == game.Code)) mission.Status = 652;
+            Publish(game.Channel, 301, game.Id, "553");
         }
 
         private User UserById(int id)
