@@ -287,7 +287,6 @@ public class AssassinGameManager : UxSingletonBehaviour<AssassinGameManager>
                 {
                     if (--Remaining == 0)
                     {
-                        MapMissions();
                         if (Callback != null)
                         {
                             Callback(StatusCode, www, result, UserData);
