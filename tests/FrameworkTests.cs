@@ -23,6 +23,24 @@ public class FrameworkTests
         public SerializableDictionary_string_int Scores = new SerializableDictionary_string_int();
     }
 
+    [InitializationDependency(typeof(CycleB))]
+    public class CycleA : UxBehaviour
+    {
+    }
+
+    [InitializationDependency(typeof(CycleA))]
+    public class CycleB : UxBehaviour
+    {
+    }
+
+    public class NullOnInitialize : UxBehaviour
+    {
+        public override void Initialize()
+        {
+            throw new NullReferenceException();
+        }
+    }
+
     public class InspectableThing : IInspectable
     {
         public GUIContent Seen;
@@ -52,6 +70,9 @@ public class FrameworkTests
         Assert.True(order["TestInitializationClass3"] < order["TestInitializationClass2"]);
         Assert.True(order["BluetoothManager"] < order["MiteNiaManager"]);
         Assert.True(order["UxBehaviour"] < order["LS_UIScreen"] && order["LS_UIManager"] < order["LS_UIScreen"]);
+        // Two types that wait for each other are still ordered, after everything else.
+        Assert.True(order[typeof(CycleA).ToString()] > order["TestInitializationClass2"] && order.ContainsKey(typeof(CycleB).ToString()));
+        Assert.NotNull(UxInitializationManager.LoadManager("NoSuchResource").InitializationPriorityList);
     }
 
     [Fact]
@@ -69,9 +90,11 @@ public class FrameworkTests
             objects[2].AddComponent<TestInitializationClass1>();
             objects[3] = new GameObject("four");
             objects[3].AddComponent<TestInitializationClass4>();
+            new GameObject("broken").AddComponent<NullOnInitialize>();
             World.Frames(1);
         });
         Assert.Equal(new[] { "4", "1", "3", "2" }, Order(log, "Initialize"));
+        Assert.Contains("Please fix this null exception in init", log);
 
         log = World.Log(() =>
         {
@@ -81,6 +104,12 @@ public class FrameworkTests
         });
         Assert.Equal(new[] { "2", "3", "1", "4" }, Order(log, "Shutdown"));
         Assert.All(objects, go => Assert.True(go == null));
+
+        GameObject plain = new GameObject("plain");
+        UxInitializationManager.ShutdownObject(plain);
+        UxInitializationManager.TriggerShutdown();
+        World.Frames(1);
+        Assert.True(plain == null);
     }
 
     [Fact]
@@ -127,6 +156,11 @@ public class FrameworkTests
         Assert.Equal(3, copy.Scores["b"]);
         Assert.Equal(new[] { "a", "b" }, copy.Scores.Select(pair => pair.Key));
         Assert.Throws<KeyNotFoundException>(() => copy.Scores["c"]);
+
+        SerializableDictionary_type_int byType = new SerializableDictionary_type_int();
+        byType[typeof(string)] = 1;
+        byType[typeof(int)] = 2;
+        Assert.Equal(2, byType[typeof(int)]);
     }
 
     [Fact]

@@ -23,13 +23,21 @@ public abstract class AbstractSerializableDictionary<KeyType, ValueType> :
     }
 
 
+    /// <summary>
+    /// The order of the keys; key types that cannot compare themselves give their own.
+    /// </summary>
+    protected virtual IComparer<KeyType> KeyComparer
+    {
+        get { return Comparer<KeyType>.Default; }
+    }
+
     private SortedDictionary<KeyType, ValueType> Map
     {
         get
         {
             if (map == null)
             {
-                map = new SortedDictionary<KeyType, ValueType>();
+                map = new SortedDictionary<KeyType, ValueType>(KeyComparer);
                 // If the lists differ in length, a shorter values list throws during the index
                 // lookup; a duplicate key also throws.
                 if (keys != null && values != null)
@@ -97,6 +105,7 @@ public abstract class AbstractSerializableDictionary<KeyType, ValueType> :
             catch (ArgumentException ex)
             {
                 Debug.Log("Invalid argument to dictionary " + ex.StackTrace);
+                throw;
             }
         }
     }

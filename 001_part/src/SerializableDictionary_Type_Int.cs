@@ -4,7 +4,7 @@ using System;
 
 /// <summary>
 /// Concrete Type-to-int dictionary built on parallel key and value lists, with keys kept in sorted
-/// order.
+/// order of their assembly-qualified names.
 /// </summary>
 [UseUxInspector]
 [Serializable]
@@ -27,5 +27,10 @@ public class SerializableDictionary_type_int : AbstractSerializableDictionary<Ty
     {
         get { return valuesList; }
         set { valuesList = value; }
+    }
+
+    protected override IComparer<Type> KeyComparer
+    {
+        get { return Comparer<Type>.Create((a, b) => string.CompareOrdinal(a.AssemblyQualifiedName, b.AssemblyQualifiedName)); }
     }
 }

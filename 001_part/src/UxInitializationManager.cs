@@ -76,8 +76,8 @@ public class UxInitializationManager
     }
 
     /// <summary>
-    /// Reloads the manager whenever the priority resource is missing, which also discards any
-    /// pending lists held by the previous instance.
+    /// Reloads the manager whenever its priority list is gone, which also discards any pending
+    /// lists held by the previous instance.
     /// </summary>
     public static UxInitializationManager Instance
     {
@@ -97,13 +97,13 @@ public class UxInitializationManager
     }
 
     /// <summary>
-    /// When no resource of that name exists, the cast yields null, and every later Instance access
-    /// reloads again.
+    /// When no resource of that name exists, the manager keeps its own empty list, so every type
+    /// gets the default priority.
     /// </summary>
     public static UxInitializationManager LoadManager(string InitializationTypeList)
     {        
         UxInitializationManager Loaded = new UxInitializationManager();
-        Loaded.InitializationPriorityList = (UxInitializationOrder)Resources.Load(InitializationTypeList);
+        Loaded.InitializationPriorityList = (UxInitializationOrder)Resources.Load(InitializationTypeList) ?? Loaded.InitializationPriorityList;
         return Loaded;
     }
 
@@ -141,7 +141,7 @@ public class UxInitializationManager
     /// Builds the order by repeatedly taking types whose dependencies and base classes are already
     /// sorted. ReverseIteration false reverses the discovered type order, which changes only ties.
     /// A dependency cycle, or a dependency that is not itself a UxBehaviour, leaves nothing
-    /// addable, and the loop never ends.
+    /// addable; then the first type whose base classes are sorted is added anyway.
     /// </summary>
     public static UxInitializationManager CreateManager(bool ReverseIteration)
     {
@@ -221,6 +221,13 @@ public class UxInitializationManager
                     itemsToSort.Remove(itemsAlreadySorted[i]);
                 }
             }
+            else
+            {
+                currentType = itemsToSort.First(t => GetTypeAncestorFromList(t, itemsToSort) == null);
+                itemsAlreadySorted.Add(currentType);
+                toReturn.InitializationPriorityList.OrderDictionary[currentType.ToString()] = typeIndex++;
+                itemsToSort.Remove(currentType);
+            }
         }
         return toReturn;
     }
@@ -274,6 +281,7 @@ public class UxInitializationManager
                     }
                 }
             }
+            Debug.Log("Please fix this null exception in init: " + ex.StackTrace);
         }
     }
 
@@ -363,7 +371,7 @@ public class UxInitializationManager
 
     protected void ProcessShutdownList()
     {
-        if (IsShuttingDown || CurrentShutdownList.Count == 0) return;
+        if (IsShuttingDown || (CurrentShutdownList.Count == 0 && CurrentShutdownObjectList.Count == 0)) return;
         IsShuttingDown = true;
         try
         {
