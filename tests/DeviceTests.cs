@@ -151,6 +151,10 @@ public class DeviceTests
             stream.Write(packet, 0, packet.Length);
             World.Until(() => World.Show().Contains("TargetEliminatedText: \"TARGET\""), "the eliminated banner");
             Assert.Contains("SecondsText: \"05\"", World.Show());
+            // The next packet within five seconds of the stamp leaves the banner up.
+            stream.Write(packet, 0, packet.Length);
+            World.Settle(0.5f);
+            Assert.Contains("TargetEliminatedObject", World.Show());
             World.Until(() => !BluetoothManager.IsInitialized(), "the listen socket to close after the first phone");
             phone.Close();
         }

@@ -301,6 +301,19 @@ public class GameFlowTests
         World.Frames(1);
         Assert.Equal("The operation has been won by bea", World.Screen<AlertScreen>().AlertText.text);
 
+        MiteNiaGame tie = new MiteNiaGame();
+        tie.AddPlayer(1, 10, "ann", "", 752, 2, -1, 0);
+        tie.AddPlayer(2, 20, "bea", "", 752, 2, -1, 0);
+        tie.GameStatus = 551;
+        tie.GameStatus = 553;
+        Assert.Equal("The operation was a draw", World.Screen<AlertScreen>().AlertText.text);
+
+        // A game whose players aren't read yet defers the verdict.
+        MiteNiaGame unread = new MiteNiaGame();
+        unread.GameStatus = 551;
+        unread.GameStatus = 553;
+        Assert.True(unread.SignalWin);
+
         // A player without a score yet defers the verdict to the next status.
         game.AddPlayer(3, 30, "cy", "", 752, -1, -1, 0);
         game.GameStatus = 551;
@@ -331,6 +344,16 @@ public class GameFlowTests
         {
             Environment.SetEnvironmentVariable("MITENIA_SERVER", server);
         }
+
+        // The sign-in gives a session that the server refuses: an error, not another login.
+        CreateGameScreen screen = World.Screen<CreateGameScreen>();
+        PlayerPrefs.SetString("MiteNiaSession", string.Empty);
+        Environment.SetEnvironmentVariable("MITENIA_USER", string.Empty);
+        World.Command("send CreateGame CreateGamePressed");
+        World.Command("send MiteNiaManager SetSessionToken refused");
+        World.Until(() => screen.GameStatus.text == "ERROR CONNECTING", "the refused sign-in");
+        World.Settle();
+        Assert.Equal("ERROR CONNECTING", screen.GameStatus.text);
     }
 
     [Fact]

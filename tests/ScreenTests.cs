@@ -94,6 +94,13 @@ public class ScreenTests
         shield.TweenOn();
         World.Frames(1, 0.5f);
         Assert.Equal(new Vector3(-90, 100, 0), shield.ShieldGameObject.transform.localPosition);
+        // Back on before the slide-out has run: it stays on.
+        shield.TweenOff();
+        World.Frames(1, 0.1f);
+        shield.TweenOn();
+        World.Frames(5, 0.2f);
+        Assert.True(shieldObject.activeSelf);
+        Assert.Equal(new Vector3(-90, 100, 0), shield.ShieldGameObject.transform.localPosition);
         shield.setShieldAmount(0);
         Assert.True(shield.EmptyShieldIcon.activeSelf);
         Assert.Equal(0f, shield.ShieldMeterSprite.fillAmount);
@@ -141,6 +148,21 @@ public class ScreenTests
         // 0.01 degrees east at zoom 14 is 119 pixels, a quarter of the 512 pixel map.
         Assert.Equal(0.25f + 119.3f / 512f, map.destinationTex.uvRect.x, 2);
         Assert.Equal("Not Available", Field<UILabel>(dossier, "TargetName").text);
+        map.DisplayedSize = 0.75f;
+        World.Frames(1);
+        Assert.Equal(0.75f, map.destinationTex.uvRect.width);
+
+        // A new map releases the one it replaces.
+        Material first = map.destinationTex.material;
+        map.Refresh();
+        World.Until(() => map.destinationTex.material != first, "the new map");
+        World.Frames(1);
+        Assert.True(first == null);
+
+        // Location turned off: no position to show.
+        Environment.SetEnvironmentVariable("UNITY_LOCATION", null);
+        World.Frames(1);
+        Assert.False(LocationManager.Instance.isAvailable);
     }
 
     [Fact]
@@ -172,6 +194,53 @@ public class ScreenTests
     }
 
     [Fact]
+    public void ScreensAndRowsWithoutTheirGameOrPlayerWaitForThem()
+    {
+        World.NewScene("ursula");
+        World.Command("send Title StartPressed");
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        MiteNiaMission mission = new MiteNiaMission { GameCode = "GONE", Target = new MiteNiaPlayer { Alias = "ghost" } };
+        AssassinGameManager.Missions.Add(mission);
+        string dossier = null;
+        string log = World.Log(() =>
+        {
+            PlayerInfoEntry row = new GameObject("row").AddComponent<PlayerInfoEntry>();
+            row.PlayerInfo = new GameObject("info").AddComponent<UILabel>();
+            ((TargetDossierScreen)LS_UIManager.Instance.PushScreen("TargetDossier")).SetMission(mission);
+            World.Frames(3);
+            dossier = World.Show();
+            LS_UIManager.Instance.PushScreen("GameQueue");
+            World.Frames(3);
+        });
+        Assert.Contains("TargetName: \"ghost\"", dossier);
+        Assert.NotNull(World.Screen<GameQueueScreen>());
+        Assert.DoesNotContain("NullReferenceException", log);
+    }
+
+    [Fact]
+    public void TheScreenStackFindsItsRootAndPassesOverClearedScreens()
+    {
+        World.NewScene("viktor");
+        PlayerLoop.Clear();
+        World.Root = SceneBuilder.Build("Title");
+        LS_UIManager.Instance.RootUIObject = null;
+        World.Frames(2);
+        Assert.Same(World.Root, LS_UIManager.Instance.RootUIObject);
+        Assert.NotNull(World.Screen<TitleScreen>());
+
+        World.Command("send Title StartPressed");
+        World.Until(() => World.Screen<MainMenuScreen>() != null, "the main menu");
+        LS_UIManager.Instance.PushScreen("JoinGame");
+        LS_UIManager.Instance.PushScreen("CreateGame");
+        LS_UIManager.Instance.PushScreen("JoinGame");
+        World.Frames(2);
+        Assert.True(LS_UIManager.Instance.PopTo("MainMenu"));
+        Assert.True(LS_UIManager.Instance.PopTo("MainMenu"));
+        Assert.True(LS_UIManager.Instance.PopScreenImmediate());
+        Assert.NotNull(World.Screen<MainMenuScreen>());
+    }
+
+    [Fact]
     public void EachSoundTypeHasItsOwnLimitAndAbortingReplacesTheOldestOfItsType()
     {
         World.NewScene("tina");
@@ -186,12 +255,12 @@ public class ScreenTests
         sound.PlaySound(Clip("theme"), SoundManager.AudioType.AUDIOTYPE_MUSIC);
         Assert.Equal(new[] { "shot", "theme", null, null }, Channels().Select(c => c.clip == null ? null : c.clip.name));
 
-        // Two voices start while the type has no limit.
+        // Below its limit a voice takes a free channel; at it, the oldest voice is replaced.
+        Set(SoundManager.AudioType.AUDIOTYPE_VOICE, "MaxSimultaneous", 2);
+        Set(SoundManager.AudioType.AUDIOTYPE_VOICE, "AbortExisting", true);
         sound.PlaySound(Clip("first"), SoundManager.AudioType.AUDIOTYPE_VOICE);
         World.Frames(1);
         sound.PlaySound(Clip("second"), SoundManager.AudioType.AUDIOTYPE_VOICE);
-        Set(SoundManager.AudioType.AUDIOTYPE_VOICE, "MaxSimultaneous", 2);
-        Set(SoundManager.AudioType.AUDIOTYPE_VOICE, "AbortExisting", true);
         sound.PlaySound(Clip("third"), SoundManager.AudioType.AUDIOTYPE_VOICE);
         Assert.Equal(new[] { "shot", "theme", "third", "second" }, Channels().Select(c => c.clip.name));
     }

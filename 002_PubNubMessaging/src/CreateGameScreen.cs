@@ -95,6 +95,13 @@ public class CreateGameScreen : LS_UIScreen
 	//Do we have our session?
     public void LoggedInResult(int StatusCode, WWW www, MiteNiaManager.MiteNiaResult result, System.Object UserData)
     {
+        // Without a session, creating would only come back here through another login
+        if(result != MiteNiaManager.MiteNiaResult.Success)
+        {
+            GameStatus.text = "ERROR CONNECTING";
+            GameStatus.color = Color.red;
+            return;
+        }
         //Create the game
         AssassinGameManager.Instance.CreateGame(GameName.value, 580, this.CreateGameResult,null);
     }
@@ -218,8 +225,8 @@ public class CreateGameScreen : LS_UIScreen
 			//If we're not logged in, do it now
 			if(!MiteNiaManager.Instance.HasAccessToken())
 			{
-				// LoggedInResult creates the game, so both branches end in CreateGameResult. An
-				// InvalidToken result there also comes back through this login.
+				// LoggedInResult creates the game once signed in, so both branches end in
+				// CreateGameResult. An InvalidToken result there also comes back through this login.
 				Debug.Log("We should be logging in ");
 				MiteNiaManager.Instance.MiteniaGetSessionToken(this.LoggedInResult,null);
 			}

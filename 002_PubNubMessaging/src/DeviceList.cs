@@ -238,7 +238,7 @@ public class DeviceList : LS_UIScreen
                 {
 					Debug.Log("We are removing a device");
                     DeviceListByAddress.Remove(child.DeviceAddress);
-                    DeviceAddressByHash.Remove(child.GetInstanceID());
+                    DeviceAddressByHash.Remove(child.gameObject.GetInstanceID());
                     int DeviceIndex = BluetoothManager.GetDeviceIndex(child.DeviceAddress);
                     Debug.Log("Device name is " + BluetoothManager.GetDeviceName(DeviceIndex));
                     NGUITools.Destroy(child.gameObject);

@@ -358,11 +358,12 @@ public class GameInfoScreen : LS_UIScreen
 	}
 	
 	/// <summary>
-	/// Only gameEventDelegate is unsubscribed here.
+	/// Both delegates that SetGame subscribed to are unsubscribed here.
 	/// </summary>
 	public void LeaveButtonPressed()
 	{
 		AssassinGameManager.gameEventDelegate -= GameStatusChanged;
+		AssassinGameManager.playerEventDelegate -= GameStatusChanged;
 		UxSingletonBehaviour<LS_UIManager>.Instance.PopScreen();
 	}
 	

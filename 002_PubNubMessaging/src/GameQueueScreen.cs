@@ -167,6 +167,10 @@ public class GameQueueScreen : LS_UIScreen
 			Debug.Log ("Setting textre!");
 			Debug.Log("Texture is " + (texture == null));
 			
+			// The materials of an earlier load are released before new ones replace them.
+			if( QRCode.material != null ) Destroy(QRCode.material);
+			if( QRCodeZoomed.material != null ) Destroy(QRCodeZoomed.material);
+			
 			Material material = new Material( shader);
 			material.mainTexture = texture;
 
@@ -193,10 +197,15 @@ public class GameQueueScreen : LS_UIScreen
 	
 	/// <summary>
 	/// Besides refetching when dirty, this switches to the info screen on every frame the cached
-	/// game has status 551.
+	/// game has status 551. Nothing happens until the game is found.
 	/// </summary>
 	public void Update()
 	{
+		if( CurrentGame == null ) 
+		{
+			return;
+		}
+		
 		if( IsDirty ) 
 		{
 			IsDirty = false;
@@ -358,13 +367,22 @@ public class GameQueueScreen : LS_UIScreen
 	}
 	
 	/// <summary>
+	/// The game event delegate is static, so it is released however the screen is left.
+	/// </summary>
+	public override void Shutdown()
+	{
+		base.Shutdown();
+		AssassinGameManager.gameEventDelegate -= GameStatusChanged;
+	}
+	
+	/// <summary>
 	/// For game type 580, leaving also ends the game on the server.
 	/// </summary>
 	public void LeaveButtonPressed()
 	{
 		AssassinGameManager.gameEventDelegate -= GameStatusChanged;
 		
-		if(CurrentGame.GameType == 580)
+		if(CurrentGame != null && CurrentGame.GameType == 580)
 		{
 			UxSingletonBehaviour<AssassinGameManager>.Instance.EndGame(CurrentGame.GameInviteCode, null);
 		}

@@ -98,6 +98,11 @@ public class GoogleMap : UxBehaviour
 
     private bool        Initialized = false;
 
+    /// <summary>
+    /// The material of the map shown last, released with its texture when the next one replaces it.
+    /// </summary>
+    private Material    MapMaterial;
+
     public override void Initialize()
     {
         base.Initialize();
@@ -160,8 +165,8 @@ public class GoogleMap : UxBehaviour
             Offset.x = Mathf.Max(0, Offset.x);
             Offset.y = Mathf.Max(0, Offset.y);
 
-            Offset.width = 0.5f;
-            Offset.height = 0.5f;
+            Offset.width = DisplayedSize;
+            Offset.height = DisplayedSize;
 
             destinationTex.uvRect = Offset;
         }  
@@ -280,8 +285,15 @@ public class GoogleMap : UxBehaviour
             Debug.Log("1");
 
             Shader shader = Shader.Find("Unlit/Transparent Colored");
+            Texture2D texture = www.texture;
+            if (MapMaterial != null)
+            {
+                Destroy(MapMaterial.mainTexture);
+                Destroy(MapMaterial);
+            }
             Material material = new Material(shader);
-            material.mainTexture = www.texture;
+            MapMaterial = material;
+            material.mainTexture = texture;
             destinationTex.material = material;
             destinationTex.color = Color.white;
 
@@ -306,9 +318,10 @@ public class GoogleMap : UxBehaviour
             destinationTex.uvRect = Offset;
 
 
-            destinationTex.mainTexture = www.texture;
+            destinationTex.mainTexture = texture;
             Debug.Log("4");
         }
+        www.Dispose();
     }
 
     public void LocationUpdated()

@@ -31,19 +31,17 @@ public class LS_UIManager : UxSingletonBehaviour<LS_UIManager>
     {
         // The stack must exist before PushScreen runs, since PushScreen reads its Count.
         viewStack = new ArrayList();
-        if (FirstScreen != null && UI_Screens.ContainsKey(FirstScreen))
-        {
-            // The first screen is pushed before the root fallback below, so if RootUIObject is
-            // unassigned this push parents to a null root.
-            PushScreen(FirstScreen);
-        }
-
         if (RootUIObject == null)
         {
             Debug.LogError("Root UI Object is null! We will try and find one");
             // Used only when no root was assigned in the inspector; the first UIRoot in the scene
-            // is taken.
+            // is taken, before the first screen is pushed onto it.
             RootUIObject = FindObjectOfType<UIRoot>();
+        }
+
+        if (FirstScreen != null && UI_Screens.ContainsKey(FirstScreen))
+        {
+            PushScreen(FirstScreen);
         }
     }
 
@@ -342,6 +340,9 @@ public class LS_UIManager : UxSingletonBehaviour<LS_UIManager>
     {
         if (viewStack.Count > 1)
         {
+            while (viewStack.Count - 2 > 0 && ((LS_UIScreen)viewStack[viewStack.Count - 2]) == null)
+                viewStack.RemoveAt(viewStack.Count - 2);
+
             LS_UIScreen PoppedScreen = (LS_UIScreen)viewStack[viewStack.Count - 1];
             viewStack.RemoveAt(viewStack.Count - 1);
             PoppedScreen.SetScreenFocus(false);
@@ -399,7 +400,7 @@ public class LS_UIManager : UxSingletonBehaviour<LS_UIManager>
     /// <summary>
     /// Clears screens between the top and the first one of the named type, searching downward and
     /// stopping above index 0. Cleared slots are set to null rather than removed, so the top keeps
-    /// its index.
+    /// its index; slots cleared by an earlier call are passed over.
     /// </summary>
     public bool PopTo(string ScreenName)
     {
@@ -407,9 +408,11 @@ public class LS_UIManager : UxSingletonBehaviour<LS_UIManager>
         {
             LS_UIScreen PoppedScreen;
             Type objectType = UI_Screens[ScreenName].GetComponent<LS_UIScreen>().GetType();
-            for (int i = viewStack.Count - 2; i > 0 && ((LS_UIScreen)viewStack[i]).GetType() != objectType; i--)
+            for (int i = viewStack.Count - 2; i > 0 && (viewStack[i] == null || ((LS_UIScreen)viewStack[i]).GetType() != objectType); i--)
             {
                 PoppedScreen = (LS_UIScreen)viewStack[i];
+                if (PoppedScreen == null)
+                    continue;
                 PoppedScreen.SetScreenFocus(false);
                 PoppedScreen.SetScreenActive(false);
                 UxInitializationManager.ShutdownObject(PoppedScreen);

@@ -77,6 +77,11 @@ public class LocationManager : UxSingletonBehaviour<LocationManager> {
 			Longitude = Input.location.lastData.longitude;
 			HorizontalAccuracy = Input.location.lastData.horizontalAccuracy;
 			LastUpdate = Input.location.lastData.timestamp;
+		} else
+		if(Input.location.status == LocationServiceStatus.Failed || Input.location.status == LocationServiceStatus.Stopped) {
+			// the user turned location off, or the service stopped
+			_isAvailable = false;
+			isEnabled = false;
 		}
 	}
 }

@@ -65,7 +65,7 @@ public class MissionEntry : UxBehaviour {
 	}
 	
 	/// <summary>
-	/// Runs every frame; currentMission is used without a null check whenever DetailsText is set.
+	/// Runs every frame once both the details label and a mission are set.
 	/// </summary>
 	public void Update()
 	{
@@ -73,7 +73,7 @@ public class MissionEntry : UxBehaviour {
 		//--------------------------------
 		// Update Seconds Remaining
 		//--------------------------------
-		if(DetailsText != null) {
+		if(DetailsText != null && currentMission != null) {
 				
 			System.TimeSpan span = TimeHelper.SecondsFromNow(currentMission.MissionEndTime);	
 			string NewText = TimeHelper.ConvertTimeSpanToString(span);

@@ -39,8 +39,9 @@ public class MiteNiaGame
                 //This logic just checks at the end and determines a winner.
                 if (SignalWin || (gameStatus == 551 && value == 553))
                 {
-                    // Starting at 0 means a negative score never becomes the highest.
-                    int HighestScore = 0;
+                    // Starting at -1 makes the first scored player the leader, so every later one
+                    // with the same score counts as a tie.
+                    int HighestScore = -1;
                     int HighestScoreIndex = 0;
                     // Counts later players who match the current top score; it resets when a new
                     // leader appears.
@@ -62,11 +63,12 @@ public class MiteNiaGame
                         if(Players[i].Score == -1)
                             break;
                     }
-                    if(i >= Players.Count)
+                    // With no players read yet there is no winner to name, so the check waits as
+                    // for a missing score.
+                    if(i >= Players.Count && Players.Count > 0)
                     {
-                        // A draw is announced only when more than one other player matches the top
-                        // score.
-                        if (NumWithSameScore > 1)
+                        // A draw is announced when any other player matches the top score.
+                        if (NumWithSameScore > 0)
                         {
                             UxSingletonBehaviour<LS_UIManager>.Instance.PopupAlert("The operation was a draw", null);
                         }
@@ -77,8 +79,8 @@ public class MiteNiaGame
                     }
                     else
                     {
-                        // The incomplete scan leaves SignalWin set, so the next status assignment
-                        // repeats the check whatever the status values are.
+                        // The incomplete scan or empty list leaves SignalWin set, so the next status
+                        // assignment repeats the check whatever the status values are.
                         SignalWin = true;
 
                         UxSingletonBehaviour<AssassinGameManager>.Instance.GetGameInfo(GameInviteCode, null, null);

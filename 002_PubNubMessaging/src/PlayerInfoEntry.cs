@@ -33,7 +33,8 @@ public class PlayerInfoEntry : UxBehaviour
     public Color DarkColor;
 	
 	/// <summary>
-	/// Starts at -1 so the first SetPlayerStatus always writes the label.
+	/// Starts at -1, and SetPlayer resets it, so the first SetPlayerStatus for a player always
+	/// writes the label.
 	/// </summary>
 	int LastPlayerStatus = -1;
 	
@@ -55,6 +56,7 @@ public class PlayerInfoEntry : UxBehaviour
 	public void SetPlayer(MiteNiaPlayer player, int Index)
 	{
 		ThisPlayer = player;
+		LastPlayerStatus = -1;
 		
 		LastIndex = Index;
 		if( ThisPlayer != null && HasBeenInitialized) 
@@ -116,7 +118,7 @@ public class PlayerInfoEntry : UxBehaviour
 	}
 	
 	public void SetPlayerStatus() {
-		if( PlayerInfo == null || LastPlayerStatus == ThisPlayer.Status )
+		if( PlayerInfo == null || ThisPlayer == null || LastPlayerStatus == ThisPlayer.Status )
 		{
 			return;
 		}

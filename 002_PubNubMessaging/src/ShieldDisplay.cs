@@ -25,6 +25,8 @@ public class ShieldDisplay : MonoBehaviour
 			IsCurrentlyActive = true;
 			RotateReticle();
 			gameObject.SetActive(true);
+			// A slide-out still pending would hide the shield again.
+			HOTween.Kill(ShieldGameObject.transform);
 			ShieldGameObject.transform.localPosition = positionInactive;
 			HOTween.To(ShieldGameObject.transform, .3f, new TweenParms().Prop("localPosition", positionActive).Ease (EaseType.EaseOutQuad));
 		}

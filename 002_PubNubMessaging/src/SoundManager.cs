@@ -155,8 +155,8 @@ public class SoundManager : UxSingletonBehaviour<SoundManager>
                 if (AudioChannels[Channel].source.isPlaying &&
                     AudioChannels[Channel].data.type == audioType)
                 {
-                    // Tracks the oldest playing channel of this type. When AbortExisting allows
-                    // going over the limit, that channel is replaced even below the limit.
+                    // Tracks the oldest playing channel of this type. At the limit, AbortExisting
+                    // replaces that channel; below it a free channel is used.
                     if (TimeStarted == 0.0f || TimeStarted > AudioChannels[Channel].TimeStarted)
                     {
                         TimeStarted = AudioChannels[Channel].TimeStarted;
@@ -169,6 +169,10 @@ public class SoundManager : UxSingletonBehaviour<SoundManager>
                 !VolumeDict[audioType].AbortExisting)
             {
                 return;
+            }
+            if (NumPlaying < VolumeDict[audioType].MaxSimultaneous)
+            {
+                ToUpdate = -1;
             }
         }
 

@@ -329,7 +329,7 @@ public class TargetDossierScreen : LS_UIScreen
     {
         // Don't update the compass if we are in a survivor game, it's confusing.
         MiteNiaGame TheGame = UxSingletonBehaviour<AssassinGameManager>.Instance.FindGameBeingPlayed(CurrentMission.GameCode);
-        if (TheGame.GameType == (int)GameEventTypes.GAME_TYPE_KILLORBEKILLED)
+        if (TheGame != null && TheGame.GameType == (int)GameEventTypes.GAME_TYPE_KILLORBEKILLED)
         {
             float DistanceToTarget = 0.0f;
 

@@ -258,8 +258,8 @@ public class WaitingForConnectionScreen : LS_UIScreen
                 }
                 bool TargetEliminated = reader.ReadBoolean();
 
-                // The banner is shown only within five seconds of a stamp message, and only if it
-                // is not already visible; otherwise it is hidden.
+                // The banner is shown within five seconds of a stamp message, its text set as it
+                // appears, and hidden after them.
                 if (Time.realtimeSinceStartup - TimeSinceLastStamp < 5.0f && TargetEliminatedObject.activeSelf == false)
                 {
                     if (TargetEliminated == true)
@@ -272,7 +272,7 @@ public class WaitingForConnectionScreen : LS_UIScreen
                     }
                     TargetEliminatedObject.SetActive(true);
                 }
-                else
+                else if (Time.realtimeSinceStartup - TimeSinceLastStamp >= 5.0f)
                 {
                     TargetEliminatedObject.SetActive(false);
                 }

@@ -1,6 +1,7 @@
 // Stand-in for the HOTween plug-in (not served by any registry): HOTween.To animates a float, int or
 // Vector3 field or property of its target with a real easing curve, advanced by the frame loop's
-// time through a hidden "HOTween" object, and calls OnComplete when the tween ends.
+// time through a hidden "HOTween" object, and calls OnComplete when the tween ends; Kill stops a
+// target's tweens.
 using System;
 using System.Collections.Generic;
 using System.Reflection;
@@ -59,7 +60,7 @@ namespace Holoville.HOTween
 
     public class Tweener
     {
-        private readonly object target;
+        internal readonly object target;
         private readonly float duration;
         private readonly TweenParms parms;
         private float elapsed;
@@ -74,7 +75,7 @@ namespace Holoville.HOTween
             elapsed = -parms.delay;
         }
 
-        public bool isComplete { get; private set; }
+        public bool isComplete { get; internal set; }
 
         /// <summary>Advances the tween; the start values are read when its delay has passed.</summary>
         internal void Update(float deltaTime)
@@ -135,6 +136,15 @@ namespace Holoville.HOTween
             Tweener tweener = new Tweener(target, duration, parms);
             tweens.Add(tweener);
             return tweener;
+        }
+
+        /// <summary>Stops every tween of that target where it stands, without its OnComplete.</summary>
+        public static void Kill(object target)
+        {
+            foreach (Tweener tweener in tweens)
+            {
+                if (tweener.target == target) tweener.isComplete = true;
+            }
         }
 
         internal static void Update(float deltaTime)

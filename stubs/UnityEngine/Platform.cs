@@ -185,6 +185,12 @@ namespace UnityEngine
             get { return done ? Texture2D.FromPng(data) : null; }
         }
 
+        /// <summary>Releases the downloaded data.</summary>
+        public void Dispose()
+        {
+            data = null;
+        }
+
         public static string EscapeURL(string s)
         {
             return WebUtility.UrlEncode(s);
