@@ -135,6 +135,8 @@ public class DeviceTests
             TcpClient phone = new TcpClient("127.0.0.1", port);
             World.Until(() => World.Show().Contains("CONNECTION ESTABLISHED"), "the phone's connection");
             NetworkStream stream = phone.GetStream();
+            // Until five seconds after startup every packet counts as just after a stamp.
+            World.Until(() => Time.realtimeSinceStartup > 5f, "five seconds after startup");
             byte[] packet = Status(551, 3725, 0, "Zed", false);
             stream.Write(packet, 0, packet.Length);
             World.Until(() => World.Show().Contains("MissionInfoText: \"OPERATION STARTS IN\""), "the countdown");
