@@ -103,7 +103,7 @@ public class CreateGameScreen : LS_UIScreen
             return;
         }
         //Create the game
-        AssassinGameManager.Instance.CreateGame(GameName.value, 580, this.CreateGameResult,null);
+        AssassinGameManager.Instance.CreateGame(GameName.value, (int)GameEventTypes.GAME_TYPE_KILLORBEKILLED, this.CreateGameResult,null);
     }
 
 	//Handle the result of joining a game
@@ -116,7 +116,7 @@ public class CreateGameScreen : LS_UIScreen
             MiteNiaGame CurrentGame = AssassinGameManager.Instance.FindGameBeingPlayed(GameInviteCode);
             // Status 550 goes to the game queue; any other status opens the game info screen for
             // the same game.
-            if(CurrentGame.GameStatus == 550)
+            if(CurrentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_NEW)
             {
                 GameQueueScreen thisScreen = (GameQueueScreen)LS_UIManager.Instance.PopAndPushScreen("GameQueue");
                 Debug.Log("Setting game invite code to " + GameInviteCode);
@@ -203,7 +203,7 @@ public class CreateGameScreen : LS_UIScreen
         {
             if(game != null)
             {
-                if(game.GameStatus == 550 || game.GameStatus == 551)
+                if(game.GameStatus == (int)GameEventTypes.GAME_STATUS_NEW || game.GameStatus == (int)GameEventTypes.GAME_STATUS_ACTIVE)
                 {
                     ++GameCount;
                 }
@@ -233,7 +233,7 @@ public class CreateGameScreen : LS_UIScreen
 			else
 			{
                 Debug.Log("Calling out to create game");
-				AssassinGameManager.Instance.CreateGame(GameName.value, 580, this.CreateGameResult,null);
+				AssassinGameManager.Instance.CreateGame(GameName.value, (int)GameEventTypes.GAME_TYPE_KILLORBEKILLED, this.CreateGameResult,null);
 			}
 			
         }

@@ -29,7 +29,7 @@ public class GameEntry : UxBehaviour
 	/// </summary>
 	public void ViewGame()
 	{
-		if( currentGame.GameStatus == 550) 
+		if( currentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_NEW) 
 		{
 			GameQueueScreen Dossier = (GameQueueScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PushScreen("GameQueue", true);
 			Dossier.SetGameID(currentGame.GameInviteCode);
@@ -67,12 +67,12 @@ public class GameEntry : UxBehaviour
 				// Any status other than 553 shows the count of players whose status is not 754.
 				// Status 553 shows the first player with status 752 as the winner, or just "Ended"
 				// if no player has that status.
-				if( game.GameStatus != 553 ) 
+				if( game.GameStatus != (int)GameEventTypes.GAME_STATUS_ENDED ) 
 				{
 					int numberOfPlayers = 0;
 					foreach (MiteNiaPlayer player in currentGame.Players) 
 					{
-						if( player.Status != 754)
+						if( player.Status != (int)GameEventTypes.PLAYER_STATUS_ELIMINATED)
 						{
 							numberOfPlayers++;
 						}
@@ -85,7 +85,7 @@ public class GameEntry : UxBehaviour
 					var WinnerName = string.Empty;
 					foreach (var player in currentGame.Players) 
 					{
-						if(player.Status == 752) 
+						if(player.Status == (int)GameEventTypes.PLAYER_STATUS_ACTIVE) 
 						{
 							WinnerName = player.Alias;
 							break;

@@ -137,7 +137,7 @@ public class GameInfoScreen : LS_UIScreen
 			var Missions = UxSingletonBehaviour<AssassinGameManager>.Instance.FindMissionsForGame(CurrentGame.GameInviteCode);
 			foreach (var Mission in Missions) 
 			{
-				if( Mission.Status == 650 ) 
+				if( Mission.Status == (int)GameEventTypes.MISSION_STATUS_ACTIVE ) 
 				{
 					if(TimeHelper.SecondsFromNow(Mission.MissionStartTime).TotalSeconds > 0) 
 						{
@@ -160,7 +160,7 @@ public class GameInfoScreen : LS_UIScreen
 			// With status 553, the top player is the first one whose score is strictly above all
 			// earlier ones and above 0. If every score is 0 or less, index 0 is shown with 0
 			// points.
-			if(CurrentGame.GameStatus == 553) 
+			if(CurrentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_ENDED) 
 			{
 				int MaxScore = 0;
 				int PlayerIndex = 0;
@@ -232,7 +232,7 @@ public class GameInfoScreen : LS_UIScreen
 				
 				// Game type 581 shows only the score. Other types need exactly one mission for the
 				// player; otherwise the waiting message is shown.
-				if(CurrentGame.GameType == 581)
+				if(CurrentGame.GameType == (int)GameEventTypes.GAME_TYPE_STANDARD)
 				{
 					NewText = string.Format("{0} points", score);
 				}

@@ -99,7 +99,7 @@ public class GameQueueScreen : LS_UIScreen
 			
 			GameIdNumber.text = CurrentGameCode;
 			
-			if( CurrentGame.GameStatus == 551)
+			if( CurrentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_ACTIVE)
 			{
 				Debug.Log("The game is active! We need to be at dossier2");
 				GameInfoScreen Dossier = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
@@ -215,7 +215,7 @@ public class GameQueueScreen : LS_UIScreen
 			
 		}
 		
-		if(CurrentGame.GameStatus == 551)
+		if(CurrentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_ACTIVE)
 		{
 			Debug.Log("The game is active! We need to be at dossier3");
 			GameInfoScreen Dossier = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
@@ -233,7 +233,7 @@ public class GameQueueScreen : LS_UIScreen
 		}
 		
 		Debug.Log("The mission info was updated with status " + CurrentGame.GameStatus);
-		if(CurrentGame.GameStatus == 551)
+		if(CurrentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_ACTIVE)
 		{
 			Debug.Log("The game is active! We need to be at dossier1");
 
@@ -349,7 +349,7 @@ public class GameQueueScreen : LS_UIScreen
 		
 		// The start button is shown only to the game's creator, and only when the game type is not
 		// 580.
-		if( CurrentGame != null && CurrentGame.GameType != 580  && AssassinGameManager.PlayerProfile != null && CurrentGame.CreatorID == AssassinGameManager.PlayerProfile.UserID)
+		if( CurrentGame != null && CurrentGame.GameType != (int)GameEventTypes.GAME_TYPE_KILLORBEKILLED  && AssassinGameManager.PlayerProfile != null && CurrentGame.CreatorID == AssassinGameManager.PlayerProfile.UserID)
 		{
 			StartButton.gameObject.SetActive(true);
 		}
@@ -382,7 +382,7 @@ public class GameQueueScreen : LS_UIScreen
 	{
 		AssassinGameManager.gameEventDelegate -= GameStatusChanged;
 		
-		if(CurrentGame != null && CurrentGame.GameType == 580)
+		if(CurrentGame != null && CurrentGame.GameType == (int)GameEventTypes.GAME_TYPE_KILLORBEKILLED)
 		{
 			UxSingletonBehaviour<AssassinGameManager>.Instance.EndGame(CurrentGame.GameInviteCode, null);
 		}

@@ -87,7 +87,7 @@ public class JoinGameScreen : LS_UIScreen {
 			// its invite code.
 			MiteNiaGame Temp = UxSingletonBehaviour<AssassinGameManager>.Instance.FindGameBeingPlayed(GameInviteCode.value);
 			
-			if( Temp.GameStatus == 550 )
+			if( Temp.GameStatus == (int)GameEventTypes.GAME_STATUS_NEW )
 			{
 				GameQueueScreen GameQueue = (GameQueueScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameQueue");
 				Debug.Log("Setting game invite code to " + GameInviteCode.value);
@@ -149,8 +149,8 @@ public class JoinGameScreen : LS_UIScreen {
 		{
 			if( (game != null) && (string.Compare(game.GameInviteCode,GameInviteCode.value)!=0) )
 			{
-				if( (game.GameStatus == 550) ||
-					(game.GameStatus == 551) )
+				if( (game.GameStatus == (int)GameEventTypes.GAME_STATUS_NEW) ||
+					(game.GameStatus == (int)GameEventTypes.GAME_STATUS_ACTIVE) )
 				{
 					GamesCnt++;
 				}

@@ -93,7 +93,7 @@ public class MainMenuScreen : LS_UIScreen {
 			
 			foreach( MiteNiaMission missionTemp in AssassinGameManager.Missions)
 			{
-				if( missionTemp.Status == 650)
+				if( missionTemp.Status == (int)GameEventTypes.MISSION_STATUS_ACTIVE)
 				{
 					cnt++;
 					// Holds the last active mission found, which is the only one when cnt is 1.

@@ -37,7 +37,7 @@ public class MiteNiaGame
             {
             
                 //This logic just checks at the end and determines a winner.
-                if (SignalWin || (gameStatus == 551 && value == 553))
+                if (SignalWin || (gameStatus == (int)GameEventTypes.GAME_STATUS_ACTIVE && value == (int)GameEventTypes.GAME_STATUS_ENDED))
                 {
                     // Starting at -1 makes the first scored player the leader, so every later one
                     // with the same score counts as a tie.

@@ -125,18 +125,18 @@ public class PlayerInfoEntry : UxBehaviour
 
 		Debug.Log ("ThisPlayer.Status = " + ThisPlayer.Status);
 		
-		if(ThisPlayer.Status == 752) 
+		if(ThisPlayer.Status == (int)GameEventTypes.PLAYER_STATUS_ACTIVE) 
 		{
 			PlayerInfo.text = "ACTIVE";
 			PlayerInfo.color = Color.white;
 		} 
-		else if(ThisPlayer.Status == 751
-										|| ThisPlayer.Status == 750 ) 
+		else if(ThisPlayer.Status == (int)GameEventTypes.PLAYER_STATUS_READY
+										|| ThisPlayer.Status == (int)GameEventTypes.PLAYER_STATUS_STANDBY ) 
 		{
 			PlayerInfo.text = "WAITING FOR GAME START";
 			PlayerInfo.color = Color.white;
 		} 
-		else if(ThisPlayer.Status == 756) 
+		else if(ThisPlayer.Status == (int)GameEventTypes.PLAYER_STATUS_FINISHED) 
 		{
 			PlayerInfo.text = "FINISHED";
 			PlayerInfo.color = Color.white;
@@ -154,8 +154,8 @@ public class PlayerInfoEntry : UxBehaviour
 		// Points are appended for any status except 750 and 751, as long as the score is not
 		// negative, for example "ACTIVE - 3 points".
 		if(ThisPlayer.Score >= 0
-					&& ThisPlayer.Status != 751 
-					&& ThisPlayer.Status != 750 ) 
+					&& ThisPlayer.Status != (int)GameEventTypes.PLAYER_STATUS_READY 
+					&& ThisPlayer.Status != (int)GameEventTypes.PLAYER_STATUS_STANDBY ) 
 		{
 	
 			PlayerInfo.text = string.Format("{0} - {1} points", PlayerInfo.text, ThisPlayer.Score);
