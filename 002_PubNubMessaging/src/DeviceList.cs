@@ -43,7 +43,7 @@ public class DeviceList : LS_UIScreen
 
 	//List of devices
     Dictionary<string,GameObject> DeviceListByAddress = new Dictionary<string,GameObject>();
-    Dictionary<int, string> DeviceAddressByHash = new Dictionary<int, string>();
+    Dictionary<int, string> DeviceAddressByInstanceID = new Dictionary<int, string>();
 	
 	//Is the device scanner on
     bool IsScanning = false;
@@ -132,7 +132,7 @@ public class DeviceList : LS_UIScreen
 
 			//Add it to the list
             if(!DeviceListByAddress.ContainsKey(Address))DeviceListByAddress.Add(Address, newDevice);
-            if(!DeviceAddressByHash.ContainsKey(newDevice.GetInstanceID()))DeviceAddressByHash.Add(newDevice.GetInstanceID(), Address);
+            if(!DeviceAddressByInstanceID.ContainsKey(newDevice.GetInstanceID()))DeviceAddressByInstanceID.Add(newDevice.GetInstanceID(), Address);
 
 			//Set address
             DeviceEntry entry = newDevice.GetComponent<DeviceEntry>();
@@ -187,7 +187,7 @@ public class DeviceList : LS_UIScreen
     //Need the next one
     public void DeviceConnected(string DeviceAddress, bool IsConnected)
     {
-        bool Disconnected = false;
+        bool RemoveEntry = false;
         Debug.Log("Got device connection callback in list " + DeviceAddress + " " + IsConnected);
 
 
@@ -196,7 +196,7 @@ public class DeviceList : LS_UIScreen
         {
             if (IsConnected && MiteNiaManager.LyterConnectionID >= 0)
             {
-                Disconnected = true;
+                RemoveEntry = true;
                 Debug.Log("Connecting lyter");
                 SetLyterName(BluetoothManager.GetDeviceName(BluetoothManager.GetDeviceIndex(MiteNiaManager.LyterAddress)));
                 LyterDisconnectButton.SetActive(true);
@@ -205,7 +205,7 @@ public class DeviceList : LS_UIScreen
             {
                 SetLyterName("Disconnected");
                 LyterDisconnectButton.SetActive(false);
-                Disconnected = true;
+                RemoveEntry = true;
             }
         }
         else
@@ -215,7 +215,7 @@ public class DeviceList : LS_UIScreen
             if (IsConnected && MiteNiaManager.LyteStripConnectionID >= 0)
             {
                 Debug.Log("Connecting lytestrip");
-                Disconnected = true;
+                RemoveEntry = true;
                 SetLyteStripName(BluetoothManager.GetDeviceName(BluetoothManager.GetDeviceIndex(MiteNiaManager.LyteStripAddress)));
                 LyteStripDisconnectButton.SetActive(true);
             }
@@ -223,11 +223,11 @@ public class DeviceList : LS_UIScreen
             {
                 SetLyteStripName("Disconnected");
                 LyteStripDisconnectButton.SetActive(false);
-                Disconnected = true;
+                RemoveEntry = true;
             }
         }
 
-        if(Disconnected == true)
+        if(RemoveEntry == true)
         {
             DeviceEntry[] children = DeviceListContainer.GetComponentsInChildren<DeviceEntry>();
 
@@ -238,7 +238,7 @@ public class DeviceList : LS_UIScreen
                 {
 					Debug.Log("We are removing a device");
                     DeviceListByAddress.Remove(child.DeviceAddress);
-                    DeviceAddressByHash.Remove(child.gameObject.GetInstanceID());
+                    DeviceAddressByInstanceID.Remove(child.gameObject.GetInstanceID());
                     int DeviceIndex = BluetoothManager.GetDeviceIndex(child.DeviceAddress);
                     Debug.Log("Device name is " + BluetoothManager.GetDeviceName(DeviceIndex));
                     NGUITools.Destroy(child.gameObject);

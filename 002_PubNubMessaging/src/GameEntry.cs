@@ -31,13 +31,13 @@ public class GameEntry : UxBehaviour
 	{
 		if( currentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_NEW) 
 		{
-			GameQueueScreen Dossier = (GameQueueScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PushScreen("GameQueue", true);
-			Dossier.SetGameID(currentGame.GameInviteCode);
+			GameQueueScreen QueueScreen = (GameQueueScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PushScreen("GameQueue", true);
+			QueueScreen.SetGameID(currentGame.GameInviteCode);
 		}
 		else
 		{
-			GameInfoScreen Dossier = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PushScreen("GameInfo", true);
-			Dossier.SetGame(currentGame);
+			GameInfoScreen InfoScreen = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PushScreen("GameInfo", true);
+			InfoScreen.SetGame(currentGame);
 		}
 	}
 	

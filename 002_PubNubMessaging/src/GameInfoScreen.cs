@@ -123,7 +123,7 @@ public class GameInfoScreen : LS_UIScreen
 		
 		if( GameInfo != null ) 
 		{
-			System.TimeSpan Time = TimeHelper.SecondsFromNow(CurrentGame.StartTime);
+			System.TimeSpan GameTime = TimeHelper.SecondsFromNow(CurrentGame.StartTime);
 			System.TimeSpan MissionTime = TimeHelper.SecondsFromNow(CurrentGame.MissionStartTime);
 			
 			string NewText = string.Empty;
@@ -179,7 +179,7 @@ public class GameInfoScreen : LS_UIScreen
 				CountdownLabel.text = "GAME ENDED";
 			}
 			
-			else if(Time.TotalHours > 0 || Time.TotalMinutes > 0 || Time.TotalSeconds > 0)
+			else if(GameTime.TotalHours > 0 || GameTime.TotalMinutes > 0 || GameTime.TotalSeconds > 0)
 			{
 				string desiredText = "OPERATION STARTS IN";
 			
@@ -189,11 +189,11 @@ public class GameInfoScreen : LS_UIScreen
 				{
 					CountdownLabel.text = desiredText;	
 				}
-				HoursText.text = string.Format("{0:00}", (int)Time.TotalHours);
+				HoursText.text = string.Format("{0:00}", (int)GameTime.TotalHours);
 					
-				MinutesText.text = string.Format("{0:00}", Time.Minutes);
+				MinutesText.text = string.Format("{0:00}", GameTime.Minutes);
 					
-				SecondsText.text = string.Format("{0:00}", Time.Seconds); 
+				SecondsText.text = string.Format("{0:00}", GameTime.Seconds); 
 					
 				CountdownContainer.SetActive(true);
 				GameInfo.gameObject.SetActive(false);

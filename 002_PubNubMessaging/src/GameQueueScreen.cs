@@ -102,8 +102,8 @@ public class GameQueueScreen : LS_UIScreen
 			if( CurrentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_ACTIVE)
 			{
 				Debug.Log("The game is active! We need to be at dossier2");
-				GameInfoScreen Dossier = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
-				Dossier.SetGame(CurrentGame);
+				GameInfoScreen InfoScreen = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
+				InfoScreen.SetGame(CurrentGame);
 			}
 			
 			// The reply rebuilds the player list and sets whether the start button is shown.
@@ -218,8 +218,8 @@ public class GameQueueScreen : LS_UIScreen
 		if(CurrentGame.GameStatus == (int)GameEventTypes.GAME_STATUS_ACTIVE)
 		{
 			Debug.Log("The game is active! We need to be at dossier3");
-			GameInfoScreen Dossier = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
-			Dossier.SetGame(CurrentGame);
+			GameInfoScreen InfoScreen = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
+			InfoScreen.SetGame(CurrentGame);
 		}
 	}
 	
@@ -237,8 +237,8 @@ public class GameQueueScreen : LS_UIScreen
 		{
 			Debug.Log("The game is active! We need to be at dossier1");
 
-			GameInfoScreen Dossier = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
-			Dossier.SetGame(CurrentGame);
+			GameInfoScreen InfoScreen = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
+			InfoScreen.SetGame(CurrentGame);
 		}
 	}
 	

@@ -83,11 +83,11 @@ public class JoinGameScreen : LS_UIScreen {
 		//if the game was joined, show the queue or the game info
 		if( result == MiteNiaManager.MiteNiaResult.Success )
 		{
-			// Temp is used without a null check, so the joined game must already be findable by
+			// JoinedGame is used without a null check, so the joined game must already be findable by
 			// its invite code.
-			MiteNiaGame Temp = UxSingletonBehaviour<AssassinGameManager>.Instance.FindGameBeingPlayed(GameInviteCode.value);
+			MiteNiaGame JoinedGame = UxSingletonBehaviour<AssassinGameManager>.Instance.FindGameBeingPlayed(GameInviteCode.value);
 			
-			if( Temp.GameStatus == (int)GameEventTypes.GAME_STATUS_NEW )
+			if( JoinedGame.GameStatus == (int)GameEventTypes.GAME_STATUS_NEW )
 			{
 				GameQueueScreen GameQueue = (GameQueueScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameQueue");
 				Debug.Log("Setting game invite code to " + GameInviteCode.value);
@@ -96,7 +96,7 @@ public class JoinGameScreen : LS_UIScreen {
 			else
 			{
 				GameInfoScreen Info = (GameInfoScreen)UxSingletonBehaviour<LS_UIManager>.Instance.PopAndPushScreen("GameInfo");
-				Info.SetGame(Temp);
+				Info.SetGame(JoinedGame);
 				
 			}
 			

@@ -27,7 +27,7 @@ public class LS_UIConnectionStatus : UxBehaviour {
 	public override void Initialize() {
 		
 		base.Initialize();
-    	// The listener is added here and never removed in the code shown.
+    	// The listener is added here and never removed.
     	UxSingletonBehaviour<MiteNiaManager>.Instance.AddConnectStatusListener(StatusChanged);
 		
 	}

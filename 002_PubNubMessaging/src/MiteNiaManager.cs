@@ -761,8 +761,8 @@ public class MiteNiaManager : UxSingletonBehaviour<MiteNiaManager>
         }
     }
 
-    public static LocationUpdatedDelegateTypeDelegateType LocationUpdatedDelegate;
-    public delegate void LocationUpdatedDelegateTypeDelegateType();
+    public static LocationUpdatedDelegateType LocationUpdatedDelegate;
+    public delegate void LocationUpdatedDelegateType();
 
     public void LocationUpdated(string unused)
     {

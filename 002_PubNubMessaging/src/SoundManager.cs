@@ -58,9 +58,9 @@ public class SoundManager : UxSingletonBehaviour<SoundManager>
         base.Initialize();
 		transform.position = new Vector3(0.0f,0.0f,0.0f);
 
-		GameObject gameObject = new GameObject("AudioChannels");
-		gameObject.transform.position = new Vector3(0.0f,0.0f,0.0f);
-		gameObject.transform.parent = this.gameObject.transform;
+		GameObject AudioChannelsObject = new GameObject("AudioChannels");
+		AudioChannelsObject.transform.position = new Vector3(0.0f,0.0f,0.0f);
+		AudioChannelsObject.transform.parent = this.gameObject.transform;
 		
 		// Channels are created once, at startup. Changing MaxChannels later resizes nothing and
 		// makes the loops below overrun the array.
@@ -68,7 +68,7 @@ public class SoundManager : UxSingletonBehaviour<SoundManager>
 		for (int Channel = 0;Channel < MaxChannels;++Channel)
         {
 			GameObject AudioObject = new GameObject("Audio Channel "+Channel+": Stopped");
-			AudioObject.transform.parent = gameObject.transform;
+			AudioObject.transform.parent = AudioChannelsObject.transform;
 			AudioObject.transform.position = new Vector3(0.0f, 0.0f, 0.0f);
             AudioChannels[Channel] = AudioObject.AddComponent<AudioChannel>();
         }

@@ -395,10 +395,10 @@ public class TargetDossierScreen : LS_UIScreen
                 if (CurrentMission.Status == (int)GameEventTypes.MISSION_STATUS_ACTIVE)
                 {
                     // MissionEndTime is in Unix seconds, counted from 1970 UTC.
-                    System.DateTime Time = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
-                    Time = Time.AddSeconds(CurrentMission.MissionEndTime);
+                    System.DateTime EndTime = new System.DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
+                    EndTime = EndTime.AddSeconds(CurrentMission.MissionEndTime);
 
-                    TimeSpan ts = Time - DateTime.UtcNow;
+                    TimeSpan ts = EndTime - DateTime.UtcNow;
 
                     // Total hours is used so spans longer than a day are not cut down to the hours
                     // part. Negative parts show as 00, and red marks an overdue mission.

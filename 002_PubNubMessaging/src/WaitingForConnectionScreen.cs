@@ -107,7 +107,7 @@ public class WaitingForConnectionScreen : LS_UIScreen
     private UISprite TargetBearingSprite;
 
     float LastBearing = 0.0f;
-    float TimeSinceLastStamp = 0.0f;
+    float LastStampTime = 0.0f;
 
     string LastAlias = string.Empty;
     string LastURL = string.Empty;
@@ -204,7 +204,7 @@ public class WaitingForConnectionScreen : LS_UIScreen
             // banner shows for five seconds after it.
             if ( messageType == 4098u )
             {
-               TimeSinceLastStamp = Time.realtimeSinceStartup; 
+               LastStampTime = Time.realtimeSinceStartup; 
             }
             else if ( messageType == 4097u )
             {
@@ -232,13 +232,13 @@ public class WaitingForConnectionScreen : LS_UIScreen
                     return;
                 }
 
-                MiteNiaPlayer[] Teammates = new MiteNiaPlayer[NumTargetedPlayers];
+                MiteNiaPlayer[] TargetedPlayers = new MiteNiaPlayer[NumTargetedPlayers];
                 for (int PlayerIndex = 0; PlayerIndex < NumTargetedPlayers; PlayerIndex++)
                 {
-                    Teammates[PlayerIndex] = new MiteNiaPlayer();
-                    Teammates[PlayerIndex].Alias = reader.ReadString();
-                    Teammates[PlayerIndex].PlayerID = reader.ReadInt32();
-                    Teammates[PlayerIndex].Score = reader.ReadInt32();
+                    TargetedPlayers[PlayerIndex] = new MiteNiaPlayer();
+                    TargetedPlayers[PlayerIndex].Alias = reader.ReadString();
+                    TargetedPlayers[PlayerIndex].PlayerID = reader.ReadInt32();
+                    TargetedPlayers[PlayerIndex].Score = reader.ReadInt32();
                 }
 
                 double MissionEndTime = reader.ReadDouble();
@@ -260,7 +260,7 @@ public class WaitingForConnectionScreen : LS_UIScreen
 
                 // The banner is shown within five seconds of a stamp message, its text set as it
                 // appears, and hidden after them.
-                if (Time.realtimeSinceStartup - TimeSinceLastStamp < 5.0f && TargetEliminatedObject.activeSelf == false)
+                if (Time.realtimeSinceStartup - LastStampTime < 5.0f && TargetEliminatedObject.activeSelf == false)
                 {
                     if (TargetEliminated == true)
                     {
@@ -272,7 +272,7 @@ public class WaitingForConnectionScreen : LS_UIScreen
                     }
                     TargetEliminatedObject.SetActive(true);
                 }
-                else if (Time.realtimeSinceStartup - TimeSinceLastStamp >= 5.0f)
+                else if (Time.realtimeSinceStartup - LastStampTime >= 5.0f)
                 {
                     TargetEliminatedObject.SetActive(false);
                 }
@@ -435,7 +435,7 @@ public class WaitingForConnectionScreen : LS_UIScreen
         HeadingRadians = JavaObj.Call<float>("GetYaw");
         RollRadians = JavaObj.Call<float>("GetRoll");
 
-        // LastBearing is only ever 0 in the code here, so the arrow follows the raw yaw.
+        // LastBearing is never set, so the arrow follows the raw yaw.
         float TargetBearing = HeadingRadians - LastBearing;
         TargetBearing = wrap(TargetBearing, -Mathf.PI, Mathf.PI);
 
