@@ -491,7 +491,7 @@ public class UxInitializationManager
             var ObjectAsBehaviour = ObjectToInitialize as UxBehaviour;
             if (ObjectAsBehaviour != null)
             {                
-                Instance.InitializeBehaviour(ObjectToInitialize as UxBehaviour);
+                Instance.InitializeBehaviour(ObjectAsBehaviour);
             }
         }
         else
@@ -512,11 +512,11 @@ public class UxInitializationManager
         UnityEngine.Object ret;
         if (InstancePosition != null && InstanceRotation != null)
         {
-            ret = UnityEngine.Object.Instantiate(ObjectToCopy as UnityEngine.Object, (Vector3)InstancePosition, (Quaternion)InstanceRotation);
+            ret = UnityEngine.Object.Instantiate(ObjectToCopy, (Vector3)InstancePosition, (Quaternion)InstanceRotation);
         }
         else
         {
-            ret = UnityEngine.Object.Instantiate(ObjectToCopy as UnityEngine.Object);
+            ret = UnityEngine.Object.Instantiate(ObjectToCopy);
         }
 
         InitializeImmediate(ret);
@@ -545,7 +545,7 @@ public class UxInitializationManager
             var ObjectAsBehaviour = ObjectToShutdown as UxBehaviour;
             if (ObjectAsBehaviour != null)
             {                                
-                Instance.CurrentShutdownList.Add(ObjectToShutdown as UxBehaviour);                
+                Instance.CurrentShutdownList.Add(ObjectAsBehaviour);                
             }
         }
         else

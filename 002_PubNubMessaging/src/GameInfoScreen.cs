@@ -200,7 +200,7 @@ public class GameInfoScreen : LS_UIScreen
 			}
 			else if(MissionTime.TotalHours > 0 || MissionTime.TotalMinutes > 0 || MissionTime.TotalSeconds > 0)
 			{
-				string desiredText = string.Format( "OPERATION STARTS IN");
+				string desiredText = "OPERATION STARTS IN";
 			
 				if(string.Compare (desiredText, CountdownLabel.text) != 0)
 				{

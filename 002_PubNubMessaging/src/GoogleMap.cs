@@ -218,8 +218,7 @@ public class GoogleMap : UxBehaviour
         // Lowercased enum names are sent as API values, so renaming a member changes the request.
         qs += "&maptype=" + mapType.ToString().ToLower();
 
-        bool usingSensor = false;
-        usingSensor = UxSingletonBehaviour<LocationManager>.Instance.isAvailable;
+        bool usingSensor = UxSingletonBehaviour<LocationManager>.Instance.isAvailable;
         qs += "&sensor=" + ((usingSensor) ? "true" : "false");
 
 

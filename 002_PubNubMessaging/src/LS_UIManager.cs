@@ -156,7 +156,6 @@ public class LS_UIManager : UxSingletonBehaviour<LS_UIManager>
             if (viewStack.Count != 0)
             {
                 LS_UIScreen OldScreen = (LS_UIScreen)viewStack[viewStack.Count - 1];
-                NewUIInstance = OldScreen.gameObject;
                 OldScreen.SetScreenFocus(false);
                 OldScreen.SetScreenActive(false);
                 OldScreen.gameObject.SetActive(false);
@@ -205,7 +204,6 @@ public class LS_UIManager : UxSingletonBehaviour<LS_UIManager>
             if (viewStack.Count != 0)
             {
                 LS_UIScreen OldScreen = (LS_UIScreen)viewStack[0];
-                NewUIInstance = OldScreen.gameObject;
                 OldScreen.SetScreenFocus(false);
                 OldScreen.SetScreenActive(false);
                 OldScreen.gameObject.SetActive(false);

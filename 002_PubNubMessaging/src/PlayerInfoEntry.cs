@@ -74,11 +74,11 @@ public class PlayerInfoEntry : UxBehaviour
 			{
 				if( Index % 2 != 0)
 				{
-					BackgroundSprite.color = (Color)DarkColor;					
+					BackgroundSprite.color = DarkColor;					
 				}
 				else
 				{
-					BackgroundSprite.color = (Color)BrightColor;
+					BackgroundSprite.color = BrightColor;
 				}
 			}
 		}

@@ -331,8 +331,6 @@ public class TargetDossierScreen : LS_UIScreen
         MiteNiaGame TheGame = UxSingletonBehaviour<AssassinGameManager>.Instance.FindGameBeingPlayed(CurrentMission.GameCode);
         if (TheGame != null && TheGame.GameType == (int)GameEventTypes.GAME_TYPE_KILLORBEKILLED)
         {
-            float DistanceToTarget = 0.0f;
-
             if (CurrentMission.Target.UserID == AssassinGameManager.PlayerProfile.UserID)
             {
                 int PlayerIndex = TheGame.GetPlayerIndex(CurrentMission.Target.PlayerID);
@@ -538,7 +536,7 @@ public class TargetDossierScreen : LS_UIScreen
             Debug.Log("Setting textre!");
             Debug.Log("Texture is " + (texture == null));
             Material material = new Material(shader);
-            material.mainTexture = texture as Texture;
+            material.mainTexture = texture;
             TargetImage.material = material;
             TargetImage.color = Color.white;
         }

@@ -151,7 +151,6 @@ public class WaitingForConnectionScreen : LS_UIScreen
 
     public void Update()
     {
-        AndroidJavaObject lActivityObject = JavaObj;
         float pitch = JavaObj.Call<float>("GetPitch");
         // Moves the scroll sprite up with device pitch, clamped so it never goes below y = 0. For
         // example, a pitch of pi/2 gives 5 + 20 = 25.
@@ -416,7 +415,7 @@ public class WaitingForConnectionScreen : LS_UIScreen
             Debug.Log("Setting textre!");
             Debug.Log("Texture is " + (texture == null));
             Material material = new Material(shader);
-            material.mainTexture = texture as Texture;
+            material.mainTexture = texture;
             TargetImage.material = material;
             TargetImage.color = Color.white;
         }
@@ -430,7 +429,6 @@ public class WaitingForConnectionScreen : LS_UIScreen
         float PitchRadians = 0.0f;
         float RollRadians = 0.0f; // Not used
 
-        AndroidJavaObject lActivityObject = JavaObj;
         PitchRadians = JavaObj.Call<float>("GetPitch");
         HeadingRadians = JavaObj.Call<float>("GetYaw");
         RollRadians = JavaObj.Call<float>("GetRoll");
