@@ -291,7 +291,7 @@ public class MiteNiaManager : UxSingletonBehaviour<MiteNiaManager>
         // with the callback stored by MiteniaGetSessionToken.
         if (!String.IsNullOrEmpty(Token))
         {
-            SessionCookie = string.Copy(Token);
+            SessionCookie = Token;
             PlayerPrefs.SetString("MiteNiaSession", SessionCookie);
             PlayerPrefs.Save();
             Debug.Log("Have session token");
